@@ -178,9 +178,11 @@ namespace Sasquatch
                     //Add in our bitmap
                     //Calc desired bitmap height based on desired width
                     int bitHeight = (int)((double)rastView.Size.Height / (double)rastView.Size.Width * pageWidth);
-                    iTextSharp.text.Image bitmap = iTextSharp.text.Image.GetInstance(rastView.CaptureToBitmap(new Size(pageWidth, bitHeight), false, false, false), ImageFormat.Png); //No option to specify dpi?
+                    var png = new System.IO.MemoryStream();
+                    rastView.CaptureToBitmap(new Size(pageWidth, bitHeight), false, false, false).Save(png, ImageFormat.Png);
+                    iTextSharp.text.Image bitmap = iTextSharp.text.Image.GetInstance(png.ToArray()); //No option to specify dpi?
                     bitmap.SetDpi(pageDPI, pageDPI);
-                    bitmap.ScaleToFit(mySourceSize); //put our bitmap at the proper proportion
+                    bitmap.ScaleToFit(mySourceSize.Width, mySourceSize.Height); //put our bitmap at the proper proportion
                     // Centres the image vertically: the pixel gap (pageHeight - bitHeight) / 2 is
                     // scaled to PDF units by page height over pixel height. Integer division
                     // happens first, so an odd gap drops half a pixel.
