@@ -44,7 +44,7 @@ namespace Rhino.Geometry
         public override string ToString() => string.Format("Surface ({0} by {1} points, box {2})", Grid.Count, Grid[0].Count, GetBoundingBox(true));
     }
 
-    public class Brep : GeometryBase
+    public partial class Brep : GeometryBase
     {
         internal readonly List<BrepFace> FaceList = new List<BrepFace>();
 
@@ -94,12 +94,6 @@ namespace Rhino.Geometry
         public static Brep[] CreateFilletEdges(Brep brep, IEnumerable<int> edgeIndices, IEnumerable<double> startRadii, IEnumerable<double> endRadii,
             BlendType blendType, RailType railType, double tolerance) => throw new NotImplementedException();
         public static Brep[] CreateOffsetBrep(Brep brep, double distance, bool solid, bool extend, double tolerance, out Brep[] outBlends, out Brep[] outWalls) => throw new NotImplementedException();
-        public bool IsPointInside(Point3d point, double tolerance, bool strictlyIn) => throw new NotImplementedException();
-        public Point3d ClosestPoint(Point3d testPoint) => throw new NotImplementedException();
-        public bool ClosestPoint(Point3d testPoint, out Point3d closestPoint, out ComponentIndex ci, out double s, out double t, double maximumDistance, out Vector3d normal) => throw new NotImplementedException();
-        public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance) => throw new NotImplementedException();
-        public static Brep[] CreateBooleanDifference(Brep firstBrep, Brep secondBrep, double tolerance) => throw new NotImplementedException();
-        public static Brep[] CreateBooleanIntersection(IEnumerable<Brep> firstBreps, IEnumerable<Brep> secondBreps, double tolerance) => throw new NotImplementedException();
 
         public Brep DuplicateBrep() => new Brep(FaceList);
         public override GeometryBase Duplicate() => DuplicateBrep();
@@ -123,6 +117,21 @@ namespace Rhino.Geometry
             var polyline = new Polyline(points);
             if (!polyline.IsClosed) polyline.Add(polyline[0]);
             return polyline;
+        }
+
+        /// <summary>The part of a closed polygon behind the plane (against its normal), points
+        /// within the tolerance of the plane counting as behind; null when less than a triangle is left.</summary>
+        internal static Polyline ClipBehind(Polyline polygon, Plane plane, double tolerance)
+        {
+            var kept = new List<Point3d>();
+            for (int i = 0; i < polygon.Count - 1; i++)
+            {
+                Point3d a = polygon[i], b = polygon[i + 1];
+                double da = plane.DistanceTo(a), db = plane.DistanceTo(b);
+                if (da <= tolerance) kept.Add(a);
+                if ((da < -tolerance && db > tolerance) || (da > tolerance && db < -tolerance)) kept.Add(a + (b - a) * (da / (da - db)));
+            }
+            return kept.Count < 3 ? null : Closed(kept);
         }
 
         /// <summary>The 2 by 2 surface on a quad's corners, in loop order.</summary>

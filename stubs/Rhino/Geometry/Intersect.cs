@@ -27,7 +27,5 @@ namespace Rhino.Geometry.Intersect
         public static bool PlanePlanePlane(Plane planeA, Plane planeB, Plane planeC, out Point3d intersectionPoint) => throw new NotImplementedException();
         public static bool LinePlane(Line line, Plane plane, out double lineParameter) => throw new NotImplementedException();
         public static CurveIntersections CurvePlane(Curve curve, Plane plane, double tolerance) => throw new NotImplementedException();
-        public static bool CurveBrep(Curve curve, Brep brep, double tolerance, double angleTolerance, out double[] t) => throw new NotImplementedException();
-        public static bool BrepBrep(Brep brepA, Brep brepB, double tolerance, out Curve[] intersectionCurves, out Point3d[] intersectionPoints) => throw new NotImplementedException();
     }
 }
