@@ -96,7 +96,7 @@ namespace Sasquatch
                         // sign gives the winding direction.
                         totalAngle += angle;
                     }
-                    if ((totalAngle < 0 & direction) || (totalAngle > 0 && !direction))
+                    if ((totalAngle > 0 & direction) || (totalAngle < 0 && !direction))
                         flip = true;
                     // A near-zero total, as for a figure-eight, gives no clear direction, so
                     // flipping is suppressed.

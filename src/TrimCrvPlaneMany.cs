@@ -105,7 +105,7 @@ namespace Sasquatch
                             // A signed distance within plus or minus tol counts as on the plane
                             // and drops the piece on either setting, so pieces lying in a plane
                             // never survive.
-                            if ((dir && dist > tol) || (!dir && dist < -tol))
+                            if ((dir && dist < -tol) || (!dir && dist > tol))
                             {
                                 splitCrvs.Add(id);
                             }
@@ -173,7 +173,7 @@ namespace Sasquatch
                         }
                         // With an empty plane list the distance stays 0 and fails both tests, so
                         // the output is empty.
-                        if ((dir && closestPlane.Item2 > tol) || (!dir && closestPlane.Item2 < -tol))
+                        if ((dir && closestPlane.Item2 < -tol) || (!dir && closestPlane.Item2 > tol))
                         {
                             splitCrvs.Add(idCrvs[i]);
                         }
@@ -200,7 +200,7 @@ namespace Sasquatch
                             }
                         }
 
-                        if ((dir && closestPlane.Item2 > tol && next.Item2 > tol) || (!dir && closestPlane.Item2 < -tol && next.Item2 < -tol))
+                        if ((dir && closestPlane.Item2 < -tol && next.Item2 < -tol) || (!dir && closestPlane.Item2 > tol && next.Item2 > tol))
                         {
                             splitCrvs.Add(idCrvs[i]);
                         }

@@ -104,7 +104,7 @@ namespace Sasquatch
 
                 // Pieces whose midpoint is within tol of the plane are dropped whichever direction
                 // is chosen.
-                if((dir && dist > tol) || (!dir && dist < -tol))
+                if((dir && dist < -tol) || (!dir && dist > tol))
                 {
                     crvs.Add(id);
                 }

@@ -89,7 +89,7 @@ namespace Rhino.Geometry
         /// <summary>Fits a plane through the vertices; true when every vertex lies within the tolerance.</summary>
         public bool TryGetPlane(out Plane plane, double tolerance)
         {
-            plane = FitPlane(Points);
+            plane = FitPlane(IsClosed ? Points.Take(Points.Count - 1).ToList() : Points);
             var fitted = plane;
             if (Points.All(p => Math.Abs(fitted.DistanceTo(p)) <= tolerance)) return true;
             plane = Plane.Unset;
