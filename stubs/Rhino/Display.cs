@@ -33,9 +33,8 @@ namespace Rhino.Display
     {
         public ViewCaptureSettings(RhinoView sourceView, Size mediaSize, double dpi)
         {
-            View = sourceView; MediaSize = mediaSize; Resolution = dpi;
+            MediaSize = mediaSize; Resolution = dpi;
         }
-        public RhinoView View { get; }
         public Size MediaSize { get; }
         public double Resolution { get; }
         public bool DrawAxis { get; set; }

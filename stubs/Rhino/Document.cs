@@ -9,7 +9,7 @@ using Rhino.Geometry;
 
 namespace Rhino
 {
-    public enum UnitSystem { Millimeters, Centimeters, Meters, Inches, Feet }
+    public enum UnitSystem { Millimeters, Inches }
 
     public class RhinoDoc
     {
@@ -23,16 +23,11 @@ namespace Rhino
         public InstanceDefinitionTable InstanceDefinitions { get; } = new InstanceDefinitionTable();
         public ViewTable Views { get; } = new ViewTable();
 
-        static readonly Dictionary<UnitSystem, string> abbreviations = new Dictionary<UnitSystem, string>
-        {
-            { UnitSystem.Millimeters, "mm" }, { UnitSystem.Centimeters, "cm" }, { UnitSystem.Meters, "m" },
-            { UnitSystem.Inches, "in" }, { UnitSystem.Feet, "ft" },
-        };
-
-        /// <summary>The model units' name or abbreviation (page units are not kept apart here).</summary>
+        /// <summary>The model units' name or abbreviation (page units and singular names are not
+        /// kept apart here).</summary>
         public string GetUnitSystemName(bool modelUnits, bool capitalize, bool singular, bool abbreviate)
         {
-            string name = abbreviate ? abbreviations[ModelUnitSystem] : ModelUnitSystem.ToString().ToLowerInvariant();
+            string name = abbreviate ? (ModelUnitSystem == UnitSystem.Millimeters ? "mm" : "in") : ModelUnitSystem.ToString().ToLowerInvariant();
             return capitalize ? char.ToUpperInvariant(name[0]) + name.Substring(1) : name;
         }
     }
@@ -53,8 +48,14 @@ namespace Rhino.DocObjects
             objects.Add(id, geometry);
             return id;
         }
+        /// <summary>The id the geometry was added under; empty when it was not added.</summary>
         public Guid IdOf(GeometryBase geometry) => objects.FirstOrDefault(o => o.Value == geometry && geometry != null).Key;
-        public bool Select(Guid id) => objects.ContainsKey(id) && Selected.Add(id) | true;
+        public bool Select(Guid id)
+        {
+            if (!objects.ContainsKey(id)) return false;
+            Selected.Add(id);
+            return true;
+        }
         public int UnselectAll()
         {
             int count = Selected.Count;
@@ -88,11 +89,10 @@ namespace Rhino.DocObjects
             definitions.Add(definition);
             return definition;
         }
-        public InstanceDefinition Find(string name) => definitions.FirstOrDefault(d => string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase));
+        public InstanceDefinition Find(string name) => definitions.FirstOrDefault(d => d.Name == name);
         public bool Modify(InstanceDefinition definition, string newName, string newDescription, bool quiet)
         {
-            if (!definitions.Contains(definition) || string.IsNullOrEmpty(newName)) return false;
-            if (Find(newName) is InstanceDefinition other && other != definition) return false;
+            if (!definitions.Contains(definition)) return false;
             definition.Name = newName;
             definition.Description = newDescription;
             return true;
@@ -102,7 +102,8 @@ namespace Rhino.DocObjects
     public class ViewTable
     {
         readonly List<RhinoView> views = new[] { "Top", "Front", "Right", "Perspective" }.Select(n => new RhinoView(n)).ToList();
+        /// <summary>A view's caption is its viewport's name, so both ways of finding compare that.</summary>
         public RhinoView Find(string mainViewportName, bool compareCaptions) =>
-            views.FirstOrDefault(v => string.Equals(v.ActiveViewport.Name, mainViewportName, StringComparison.OrdinalIgnoreCase));
+            views.FirstOrDefault(v => v.ActiveViewport.Name == mainViewportName);
     }
 }

@@ -19,17 +19,18 @@ namespace Rhino.FileIO
             return pages.Count;
         }
 
+        /// <summary>Each page is started at its own size and marked as used, so a blank page is kept.</summary>
         public void Write(string filename)
         {
             using (var stream = new FileStream(filename, FileMode.Create, FileAccess.Write))
             {
-                var document = new iTextSharp.text.Document(pages[0]);
+                var document = new iTextSharp.text.Document();
                 var writer = iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream);
-                document.Open();
                 foreach (var page in pages)
                 {
                     document.SetPageSize(page);
-                    document.NewPage();
+                    if (document.IsOpen()) document.NewPage();
+                    else document.Open();
                     writer.PageEmpty = false;
                 }
                 document.Close();
