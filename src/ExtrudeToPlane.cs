@@ -435,7 +435,7 @@ namespace Sasquatch
                 if (DA.GetData(0, ref toExtrude)
                     && DA.GetData(1, ref direction)
                     && DA.GetData(2, ref plane)
-                    && DA.GetData(3, ref oppositePlane)
+                    && (DA.GetData(3, ref oppositePlane) || oppositePlane == Plane.Unset)
                     && DA.GetData(4, ref tolerance))
                 {
                     task = Task.Run(() => ComputeExtrusion(toExtrude, direction, plane, oppositePlane, tolerance), CancelToken);
@@ -461,7 +461,7 @@ namespace Sasquatch
                 if (!DA.GetData(2, ref plane)) return;
 
                 Plane oppositePlane = Plane.Unset;
-                if (!DA.GetData(3, ref oppositePlane)) return;
+                DA.GetData(3, ref oppositePlane);
                
 
                
