@@ -84,7 +84,7 @@ namespace Rhino.Geometry
 
         internal BrepFace AddFace(IEnumerable<Polyline> polygons, Surface surface)
         {
-            var face = new BrepFace(this, polygons.Select(p => new Polyline(p)).ToList(), (Surface)surface.Duplicate());
+            var face = new BrepFace(polygons.Select(p => new Polyline(p)).ToList(), (Surface)surface.Duplicate());
             FaceList.Add(face);
             return face;
         }
@@ -343,11 +343,10 @@ namespace Rhino.Geometry
     {
         public enum ShrinkDisableSide { DoNotDisable = 0 }
 
-        readonly Brep brep;
         /// <summary>Closed polygons: the outer loop first, then the holes.</summary>
         internal List<Polyline> Polygons;
         internal Surface Surface;
-        internal BrepFace(Brep brep, List<Polyline> polygons, Surface surface) { this.brep = brep; Polygons = polygons; Surface = surface; }
+        internal BrepFace(List<Polyline> polygons, Surface surface) { Polygons = polygons; Surface = surface; }
 
         List<BrepLoop> loops;
         /// <summary>The same loop objects on every call, as the host keeps them.</summary>
@@ -401,8 +400,6 @@ namespace Rhino.Geometry
         readonly int index;
         internal BrepLoop(BrepFace face, int index) { this.face = face; this.index = index; }
         public Curve To3dCurve() => new PolylineCurve(face.Polygons[index]);
-        public override bool Equals(object obj) => obj is BrepLoop l && l.face == face && l.index == index;
-        public override int GetHashCode() => index;
     }
 
     public class BrepEdge

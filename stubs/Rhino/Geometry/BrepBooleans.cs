@@ -135,27 +135,14 @@ namespace Rhino.Geometry
 
         static bool SharesSegment(Polyline p, Polyline q, double tolerance) =>
             Enumerable.Range(0, p.Count - 1).Any(i => Enumerable.Range(0, q.Count - 1).Any(j =>
-                (p[i].DistanceTo(q[j]) <= tolerance && p[i + 1].DistanceTo(q[j + 1]) <= tolerance) ||
-                (p[i].DistanceTo(q[j + 1]) <= tolerance && p[i + 1].DistanceTo(q[j]) <= tolerance)));
+                Same(new Line(p[i], p[i + 1]), new Line(q[j], q[j + 1]), tolerance) != 0));
 
         /// <summary>The plane of a face's outer loop; its normal points outward on a solid.</summary>
         internal static Plane PlaneOf(BrepFace face) => Curve.FitPlane(face.Polygons[0]);
 
         /// <summary>Whether a point in the face's plane lies on the face: parity over all its loops.</summary>
-        internal static bool Contains(BrepFace face, Point3d point)
-        {
-            var plane = PlaneOf(face);
-            plane.ClosestParameter(point, out double x, out double y);
-            bool inside = false;
-            foreach (var polygon in face.Polygons)
-                for (int i = 0; i < polygon.Count - 1; i++)
-                {
-                    plane.ClosestParameter(polygon[i], out double x0, out double y0);
-                    plane.ClosestParameter(polygon[i + 1], out double x1, out double y1);
-                    if ((y0 > y) != (y1 > y) && x < x0 + (y - y0) * (x1 - x0) / (y1 - y0)) inside = !inside;
-                }
-            return inside;
-        }
+        internal static bool Contains(BrepFace face, Point3d point) =>
+            face.Polygons.Count(polygon => Inside(polygon, point, double.PositiveInfinity)) % 2 == 1;
 
         static Point3d ClosestOnSegment(Point3d point, Point3d a, Point3d b)
         {

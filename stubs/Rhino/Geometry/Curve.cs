@@ -29,7 +29,6 @@ namespace Rhino.Geometry
         public Vector3d TangentAtStart => (Points[1] - Points[0]).Unit();
         public Vector3d TangentAtEnd => (PointAtEnd - Points[Points.Count - 2]).Unit();
         public bool IsClosed => Points.IsClosed;
-        public Interval Domain => new Interval(0, Points.Count - 1);
         public double GetLength() => Points.Length;
 
         public bool Reverse()
