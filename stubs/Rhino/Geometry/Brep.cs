@@ -82,12 +82,8 @@ namespace Rhino.Geometry
         public Brep() { }
         internal Brep(IEnumerable<BrepFace> faces) { foreach (var f in faces) AddFace(f.Polygons, f.Surface); }
 
-        internal BrepFace AddFace(IEnumerable<Polyline> polygons, Surface surface)
-        {
-            var face = new BrepFace(polygons.Select(p => new Polyline(p)).ToList(), (Surface)surface.Duplicate());
-            FaceList.Add(face);
-            return face;
-        }
+        internal void AddFace(IEnumerable<Polyline> polygons, Surface surface) =>
+            FaceList.Add(new BrepFace(polygons.Select(p => new Polyline(p)).ToList(), (Surface)surface.Duplicate()));
 
         public override ObjectType ObjectType => ObjectType.Brep;
         public override bool HasBrepForm => true;
