@@ -114,6 +114,17 @@ namespace Sasquatch.Tests
         }
 
         [Fact]
+        public void BooleansOfNestedSolids()
+        {
+            Assert.Equal("Brep (6 faces, closed solid, box 0,0,0 to 3,3,3)", Show(TestHost.Solve("Fast Solid Union", "box 0,0,0 3,3,3|box 1,1,1 2,2,2"), 0));
+            Assert.Equal("Brep (6 faces, closed solid, box 1,1,1 to 2,2,2)", Show(TestHost.Solve("Fast Solid Intersect", "box 0,0,0 3,3,3", "box 1,1,1 2,2,2"), 0));
+            var hollow = (Rhino.Geometry.Brep)Assert.Single(TestHost.Solve("Fast Solid Difference", "box 0,0,0 3,3,3", "box 1,1,1 2,2,2").Out(0));
+            Assert.True(hollow.IsSolid);
+            Assert.False(hollow.IsPointInside(new Rhino.Geometry.Point3d(1.5, 1.5, 1.5), 0.001, false));
+            Assert.True(hollow.IsPointInside(new Rhino.Geometry.Point3d(0.5, 0.5, 0.5), 0.001, true));
+        }
+
+        [Fact]
         public void DifferenceDropsAPieceWhollyInsideACutterOnBothPaths()
         {
             foreach (bool strict in new[] { false, true })
@@ -129,6 +140,9 @@ namespace Sasquatch.Tests
                 Assert.Equal(new[] { "0,0.5,0.5 1,0.5,0.5", "5,0.5,0.5 6,0.5,0.5" }, component.Out(0).Select(c => ((Rhino.Geometry.Curve)c).PointAtStart + " " + ((Rhino.Geometry.Curve)c).PointAtEnd));
                 Assert.Equal(3, component.Out(1).Count);
             }
+            var loop = TestHost.Solve("Fast Trim Curve with Breps", "0,0.5,0.5 2,0.5,0.5 2,0.6,0.5 -1,0.6,0.5 -1,0.5,0.5 0,0.5,0.5", "box 0,0,0 1,1,1");
+            Assert.Equal(new[] { "0,0.5,0.5 1,0.5,0.5", "1,0.6,0.5 0,0.6,0.5" }, loop.Out(0).Select(c => ((Rhino.Geometry.Curve)c).PointAtStart + " " + ((Rhino.Geometry.Curve)c).PointAtEnd));
+            Assert.Equal(2, loop.Out(1).Count);
             var open = TestHost.Solve("Fast Trim Curve with Breps", "-5,0.5,0.5 15,0.5,0.5", "0.5,0,0 0.5,1,0 0.5,1,1 0.5,0,1 0.5,0,0");
             Assert.Empty(open.Out(0));
             Assert.Equal(2, open.Out(1).Count);

@@ -102,6 +102,14 @@ namespace Sasquatch.Tests
         }
 
         [Fact]
+        public void CurveIsPlanarFindsTheZigzagsPlane()
+        {
+            var zigzag = TestHost.Solve("Curve Is Planar Tolerance", "0,0,0 1,0,0 1,1,0 2,1,0");
+            Assert.Equal(new object[] { true }, zigzag.Out(0));
+            Assert.NotEqual(0, ((Plane)zigzag.Out(1).Single()).ZAxis.IsParallelTo(Vector3d.ZAxis, 1e-9));
+        }
+
+        [Fact]
         public void FlipCurveClockwiseOrientsAsAsked()
         {
             var square = new[] { P(0, 0, 0), P(0, 10, 0), P(10, 10, 0), P(10, 0, 0), P(0, 0, 0) };
@@ -130,6 +138,14 @@ namespace Sasquatch.Tests
             Assert.Equal(new[] { P(0, 0, -5), P(0, 0, 0) }, Points(below));
             var above = TestHost.Solve("Trim Curve with Plane", "0,0,-5 0,0,5", "0,0,0 0,0,1", "false").Out(0).Single();
             Assert.Equal(new[] { P(0, 0, 0), P(0, 0, 5) }, Points(above));
+        }
+
+        [Fact]
+        public void TrimCurveWithPlaneCutsAClosedCurveAtItsSeam()
+        {
+            string square = "0,0,0 1,0,0 1,1,0 0,1,0 0,0,0", plane = "0,0,0 1,-1,0";
+            Assert.Equal(new[] { P(1, 1, 0), P(0, 1, 0), P(0, 0, 0) }, Points(TestHost.Solve("Trim Curve with Plane", square, plane, "true").Out(0).Single()));
+            Assert.Equal(new[] { P(0, 0, 0), P(1, 0, 0), P(1, 1, 0) }, Points(TestHost.Solve("Trim Curve with Plane", square, plane, "false").Out(0).Single()));
         }
 
         [Fact]

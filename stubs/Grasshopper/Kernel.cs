@@ -21,7 +21,7 @@ namespace Grasshopper.Kernel
 {
     public enum GH_Exposure { primary = 2, secondary = 4 }
     public enum GH_ParamAccess { item, list }
-    public enum GH_RuntimeMessageLevel { Remark, Warning, Error }
+    public enum GH_RuntimeMessageLevel { Warning, Error }
     public enum GH_LoadingInstruction { Proceed, Abort }
 
     public class GH_ComponentServer
@@ -53,7 +53,7 @@ namespace Grasshopper.Kernel
     /// <summary>A component's input or output: what it was registered with and the items it holds.</summary>
     public class GH_Param : IGH_Param
     {
-        public string TypeName, Name, NickName, Description;
+        public string TypeName, Name, NickName;
         public GH_ParamAccess Access;
         public bool Optional { get; set; }
         /// <summary>The default given at registration (empty when none).</summary>
@@ -91,14 +91,14 @@ namespace Grasshopper.Kernel
 
     public abstract class GH_Component : GH_DocumentObject
     {
-        public string Name, NickName, Description, Category, SubCategory;
+        public string Name, NickName, Category, SubCategory;
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
         public List<string> UndoRecords { get; } = new List<string>();
         readonly List<KeyValuePair<GH_RuntimeMessageLevel, string>> messages = new List<KeyValuePair<GH_RuntimeMessageLevel, string>>();
 
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
         {
-            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+            Name = name; NickName = nickname; Category = category; SubCategory = subCategory;
             RegisterInputParams(new GH_InputParamManager(Params.Input));
             RegisterOutputParams(new GH_OutputParamManager(Params.Output));
         }
@@ -148,10 +148,13 @@ namespace Grasshopper.Kernel
             AfterSolveInstance();
         }
 
+        /// <summary>An exception thrown while an iteration solves becomes an Error message, and the
+        /// solve goes on.</summary>
         internal virtual void SolveIterations(int iterations)
         {
             for (int i = 0; i < iterations; i++)
-                SolveInstance(new GH_DataAccess(this, i));
+                try { SolveInstance(new GH_DataAccess(this, i)); }
+                catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + e.GetBaseException().Message); }
         }
 
         public abstract class GH_ParamManager
@@ -162,7 +165,7 @@ namespace Grasshopper.Kernel
 
             int Add(string type, string name, string nickname, string description, GH_ParamAccess access, object @default)
             {
-                var param = new GH_Param { TypeName = type, Name = name, NickName = nickname, Description = description, Access = access };
+                var param = new GH_Param { TypeName = type, Name = name, NickName = nickname, Access = access };
                 if (@default != null) param.PersistentData.Add(@default);
                 parameters.Add(param);
                 return parameters.Count - 1;

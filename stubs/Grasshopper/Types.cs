@@ -29,7 +29,6 @@ namespace Grasshopper.Kernel.Types
 
         /// <summary>The id of the document object holding this geometry; empty when not referenced.</summary>
         public Guid ReferenceID => RhinoDoc.ActiveDoc.Objects.IdOf(Value as GeometryBase);
-        public override string ToString() => Value?.ToString() ?? "<null>";
     }
 
     public class GH_ObjectWrapper : GH_Goo<object> { public GH_ObjectWrapper(object value) : base(value) { } }
@@ -37,15 +36,7 @@ namespace Grasshopper.Kernel.Types
     /// <summary>As in Grasshopper, a surface goo holds a one-face brep, so trims stay with it.</summary>
     public class GH_Surface : GH_Goo<Brep> { public GH_Surface(Brep value) : base(value) { } }
 
-    public struct Complex
-    {
-        public double Real, Imaginary;
-        public Complex(double real, double imaginary) { Real = real; Imaginary = imaginary; }
-        public static bool operator ==(Complex a, Complex b) => a.Real == b.Real && a.Imaginary == b.Imaginary;
-        public static bool operator !=(Complex a, Complex b) => !(a == b);
-        public override bool Equals(object obj) => obj is Complex c && c == this;
-        public override int GetHashCode() => Real.GetHashCode() ^ Imaginary.GetHashCode();
-    }
+    public struct Complex { }
 }
 
 namespace Grasshopper.Kernel

@@ -35,7 +35,7 @@ namespace Rhino
 
 namespace Rhino.DocObjects
 {
-    public enum ObjectType { None, Point, Curve, Surface, Brep }
+    public enum ObjectType { None, Curve, Surface, Brep }
 
     public class ObjectTable
     {

@@ -87,18 +87,19 @@ namespace Rhino.Geometry
         /// <summary>Splits each solid's faces by the other's face planes and keeps a piece by whether
         /// the points just in front of and behind its centre lie inside the other solid (so faces
         /// lying on the other's faces are kept once or dropped by their direction); the kept pieces,
-        /// one brep per connected set. An empty array when the two do not cross. Holes of faces are
-        /// not kept.</summary>
+        /// one brep per connected set, or one brep when a solid holds the other. An empty array when
+        /// the two neither cross nor nest. Holes of faces are not kept.</summary>
         static Brep[] Boolean(Brep a, Brep b, double tolerance, Func<bool, bool, bool> keepA, Func<bool, bool, bool> keepB, bool reverseB)
         {
             Intersect.Intersection.BrepBrep(a, b, tolerance, out Curve[] crossings, out _);
-            if (crossings.Length == 0) return new Brep[0];
-            var pieces = Kept(a, b, tolerance, keepA, false).Concat(Kept(b, a, tolerance, keepB, reverseB)).ToList();
+            bool nested = crossings.Length == 0 && (a.IsPointInside(b.FaceList[0].Polygons[0][0], tolerance, true) || b.IsPointInside(a.FaceList[0].Polygons[0][0], tolerance, true));
+            if (crossings.Length == 0 && !nested) return new Brep[0];
+            var pieces = Kept(a, b, !nested, tolerance, keepA, false).Concat(Kept(b, a, !nested, tolerance, keepB, reverseB)).ToList();
             var group = Enumerable.Range(0, pieces.Count).ToList();
             int Root(int i) => group[i] == i ? i : Root(group[i]);
             for (int i = 0; i < pieces.Count; i++)
                 for (int j = i + 1; j < pieces.Count; j++)
-                    if (SharesSegment(pieces[i].Item1, pieces[j].Item1, tolerance)) group[Root(j)] = Root(i);
+                    if (nested || SharesSegment(pieces[i].Item1, pieces[j].Item1, tolerance)) group[Root(j)] = Root(i);
             return Enumerable.Range(0, pieces.Count).GroupBy(Root).Select(g =>
             {
                 var brep = new Brep();
@@ -107,10 +108,10 @@ namespace Rhino.Geometry
             }).ToArray();
         }
 
-        /// <summary>The pieces of the brep's faces, split by the other's face planes, that the rule keeps.</summary>
-        static IEnumerable<Tuple<Polyline, Surface>> Kept(Brep brep, Brep other, double tolerance, Func<bool, bool, bool> keep, bool reverse)
+        /// <summary>The pieces of the brep's faces, split by the other's face planes when asked, that the rule keeps.</summary>
+        static IEnumerable<Tuple<Polyline, Surface>> Kept(Brep brep, Brep other, bool split, double tolerance, Func<bool, bool, bool> keep, bool reverse)
         {
-            var planes = other.FaceList.Select(PlaneOf).ToList();
+            var planes = split ? other.FaceList.Select(PlaneOf).ToList() : new List<Plane>();
             foreach (var face in brep.FaceList)
             {
                 var pieces = new List<Polyline> { face.Polygons[0] };

@@ -59,12 +59,12 @@ namespace Rhino.Geometry
             Enumerable.Range(0, Points.Count - 1).Select(i => (Curve)new NurbsCurve(new[] { Points[i], Points[i + 1] })).ToArray();
 
         /// <summary>Splits at the parameters inside the domain; a closed curve splits into as many
-        /// pieces as parameters, its seam inside the last piece.</summary>
+        /// pieces as parameters, its seam inside the last piece unless a parameter falls on it.</summary>
         public Curve[] Split(IEnumerable<double> t)
         {
             double end = Points.Count - 1;
             var cuts = t.Where(x => x > 1e-9 && x < end - 1e-9).Distinct().OrderBy(x => x).ToList();
-            if (IsClosed && cuts.Count > 0)
+            if (IsClosed && cuts.Count > 0 && !t.Any(x => x <= 1e-9 || x >= end - 1e-9))
             {
                 var pieces = new List<Curve>();
                 for (int i = 0; i < cuts.Count - 1; i++) pieces.Add(SubCurve(cuts[i], cuts[i + 1]));
@@ -95,8 +95,8 @@ namespace Rhino.Geometry
             return false;
         }
 
-        /// <summary>A plane through the points' centre, its normal by Newell's method (a straight
-        /// run gets any plane holding it).</summary>
+        /// <summary>A plane through the points' centre, its normal by Newell's method, else across the
+        /// widest turn from the first point (a straight run gets any plane holding it).</summary>
         internal static Plane FitPlane(IList<Point3d> points)
         {
             var centre = points.Aggregate(Point3d.Origin, (a, p) => a + p) / points.Count;
@@ -106,7 +106,8 @@ namespace Rhino.Geometry
             if (normal.Length < 1e-12)
             {
                 var far = points.OrderByDescending(p => p.DistanceTo(points[0])).First() - points[0];
-                normal = far.IsZero ? Vector3d.ZAxis : far.Perpendicular();
+                normal = points.Select(p => Vector3d.CrossProduct(far, p - points[0])).OrderByDescending(v => v.Length).First();
+                if (normal.Length < 1e-12) normal = far.IsZero ? Vector3d.ZAxis : far.Perpendicular();
             }
             return new Plane(centre, normal);
         }

@@ -8,7 +8,6 @@ namespace Rhino.Geometry.Intersect
 {
     public class IntersectionEvent
     {
-        public Point3d PointA;
         public double ParameterA;
     }
 
@@ -17,7 +16,6 @@ namespace Rhino.Geometry.Intersect
         readonly List<IntersectionEvent> events;
         internal CurveIntersections(List<IntersectionEvent> events) { this.events = events; }
         public int Count => events.Count;
-        public IntersectionEvent this[int index] => events[index];
         public IEnumerator<IntersectionEvent> GetEnumerator() => events.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -57,13 +55,13 @@ namespace Rhino.Geometry.Intersect
             for (int i = 0; i <= last; i++)
             {
                 double d0 = plane.DistanceTo(points[i]);
-                if (Math.Abs(d0) <= tolerance) events.Add(new IntersectionEvent { PointA = points[i], ParameterA = i });
+                if (Math.Abs(d0) <= tolerance) events.Add(new IntersectionEvent { ParameterA = i });
                 if (i == points.Count - 1) break;
                 double d1 = plane.DistanceTo(points[i + 1]);
                 if (Math.Abs(d0) > tolerance && Math.Abs(d1) > tolerance && d0 * d1 < 0)
                 {
                     double t = i + d0 / (d0 - d1);
-                    events.Add(new IntersectionEvent { PointA = curve.PointAt(t), ParameterA = t });
+                    events.Add(new IntersectionEvent { ParameterA = t });
                 }
             }
             return new CurveIntersections(events);

@@ -19,7 +19,6 @@ namespace Rhino.Geometry
         public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
         public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Point3d operator *(Point3d a, double f) => new Point3d(a.X * f, a.Y * f, a.Z * f);
         public static Point3d operator /(Point3d a, double f) => new Point3d(a.X / f, a.Y / f, a.Z / f);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
@@ -127,7 +126,6 @@ namespace Rhino.Geometry
             return true;
         }
         public Point3d ClosestPoint(Point3d point) => point - ZAxis * DistanceTo(point);
-        public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
         public void Flip()
         {
             var x = XAxis;
@@ -164,7 +162,6 @@ namespace Rhino.Geometry
         public double Length => From.DistanceTo(To);
         public Point3d PointAt(double t) => From + Direction * t;
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { From, To });
-        public override string ToString() => "Line (" + From + " to " + To + ")";
     }
 
     public struct Interval
@@ -172,7 +169,6 @@ namespace Rhino.Geometry
         public double T0, T1;
         public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
         public double Length => T1 - T0;
-        public override string ToString() => T0 + " to " + T1;
     }
 
     public struct Transform
@@ -236,6 +232,5 @@ namespace Rhino.Geometry
             return before - Count;
         }
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
-        public override string ToString() => "Polyline (" + string.Join(" ", this) + ")";
     }
 }
