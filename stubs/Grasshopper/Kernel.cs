@@ -163,25 +163,25 @@ namespace Grasshopper.Kernel
             internal GH_ParamManager(List<GH_Param> parameters) { this.parameters = parameters; }
             public IGH_Param this[int index] => parameters[index];
 
-            int Add(string type, string name, string nickname, string description, GH_ParamAccess access, object @default)
+            int Add(string type, string name, string nickname, GH_ParamAccess access, object @default)
             {
                 var param = new GH_Param { TypeName = type, Name = name, NickName = nickname, Access = access };
                 if (@default != null) param.PersistentData.Add(@default);
                 parameters.Add(param);
                 return parameters.Count - 1;
             }
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? @default = null) => Add("Integer", name, nickname, description, access, @default);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? @default = null) => Add("Number", name, nickname, description, access, @default);
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? @default = null) => Add("Boolean", name, nickname, description, access, @default);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default = null) => Add("Text", name, nickname, description, access, @default);
-            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic", name, nickname, description, access, null);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, description, access, null);
-            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Vector", name, nickname, description, access, null);
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Rhino.Geometry.Plane? @default = null) => Add("Plane", name, nickname, description, access, @default);
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Curve", name, nickname, description, access, null);
-            public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Surface", name, nickname, description, access, null);
-            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Brep", name, nickname, description, access, null);
-            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Geometry", name, nickname, description, access, null);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int? @default = null) => Add("Integer", name, nickname, access, @default);
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double? @default = null) => Add("Number", name, nickname, access, @default);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool? @default = null) => Add("Boolean", name, nickname, access, @default);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default = null) => Add("Text", name, nickname, access, @default);
+            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Generic", name, nickname, access, null);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Point", name, nickname, access, null);
+            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Vector", name, nickname, access, null);
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Rhino.Geometry.Plane? @default = null) => Add("Plane", name, nickname, access, @default);
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Curve", name, nickname, access, null);
+            public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Surface", name, nickname, access, null);
+            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Brep", name, nickname, access, null);
+            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add("Geometry", name, nickname, access, null);
         }
         public class GH_InputParamManager : GH_ParamManager { internal GH_InputParamManager(List<GH_Param> p) : base(p) { } }
         public class GH_OutputParamManager : GH_ParamManager { internal GH_OutputParamManager(List<GH_Param> p) : base(p) { } }
