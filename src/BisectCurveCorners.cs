@@ -77,6 +77,7 @@ namespace Sasquatch
                 {
                     Plane rotPl = planes[i];
                     rotPl.Rotate(Vector3d.VectorAngle(planes[i].XAxis, bisectionVectors[i]), planes[i].ZAxis);
+                    planes[i] = rotPl;
                 }
             }
             //add last direction
@@ -90,12 +91,12 @@ namespace Sasquatch
                 planes.Reverse();
                 bisectionVectors.Reverse();
                 
-                start.Reverse();
-                // For a closed curve the end tangent is added to the reversed start tangent to
-                // bisect the seam corner.
+                end.Reverse();
+                // For a closed curve the reversed end tangent is added to the start tangent to
+                // bisect the seam corner, as at every other corner.
                 bisectionVectors.Add(end + start);
 
-                start.Reverse();
+                end.Reverse();
                 planes.Add(new Plane(curve.PointAtEnd, end + start));
 
                 planes.Reverse();
@@ -106,6 +107,7 @@ namespace Sasquatch
                 {
                     Plane rotPl = planes[0];
                     rotPl.Rotate(Vector3d.VectorAngle(planes[0].XAxis, bisectionVectors[0]), planes[0].ZAxis);
+                    planes[0] = rotPl;
                 }
             }
             else

@@ -86,12 +86,12 @@ namespace Sasquatch
         /// <summary>
         /// Narrows the candidates with bounding boxes and then runs exact closest-point queries
         /// only on those left. Returns a null Index when the counts differ or no candidate yields a
-        /// point. With an empty brep list, the access to breps_bbs[0] below throws.
+        /// point, or when the brep list is empty.
         /// </summary>
         private static SolveResults ComputeClosest(List<Brep> breps, List<BoundingBox> boxes, Point3d point, bool computeNormal)
         {
             SolveResults result = new SolveResults() { Index = null };
-            if (breps.Count == boxes.Count)
+            if (breps.Count == boxes.Count && breps.Count > 0)
             {
                 //Combine into tuple
                 Tuple<Brep, BoundingBox, int>[] breps_bbs = new Tuple<Brep, BoundingBox, int>[breps.Count];

@@ -79,9 +79,10 @@ namespace Sasquatch
             Hull hull = new Hull(basePlane, hullPlanes, tolerance, angleTolerance, negativeDirection);
 
             DA.SetDataList(0, hull.Intersections);
-            // Hull.Geometry is always closed by repeating its first point, so the curve output is
-            // a closed polyline curve.
-            DA.SetData(1, hull.Geometry.ToPolylineCurve());
+            // Hull.Geometry is closed by repeating its first point, so the curve output is a closed
+            // polyline curve; with no corners there is no curve.
+            if (hull.Geometry.Count > 0)
+                DA.SetData(1, hull.Geometry.ToPolylineCurve());
         }
 
         /// <summary>
@@ -260,9 +261,10 @@ namespace Sasquatch
                 Array.Sort(angles.ToArray(), ppts);
 
                 Polyline crv = new Polyline(ppts);
-                // Appending the first point again closes the polyline; an empty point array would
-                // throw here.
-                crv.Add(ppts[0]);
+                // Appending the first point again closes the polyline; with no points it stays
+                // empty.
+                if (ppts.Length > 0)
+                    crv.Add(ppts[0]);
 
                 return crv;
             }

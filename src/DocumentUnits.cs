@@ -11,8 +11,7 @@ namespace Sasquatch
     public class DocumentUnits : GH_Component
     {
         /// <summary>
-        /// The document is captured once, when the component is constructed, and is not refreshed
-        /// later.
+        /// The document is captured when the component is constructed, and again on each solve.
         /// </summary>
         private RhinoDoc RhinoDocument;
 
@@ -24,8 +23,6 @@ namespace Sasquatch
               "Retrieves the active Rhino document's model units",
               "Sasquatch", "Utilities")
         {
-            // If a different document becomes active afterwards, this instance keeps reporting the
-            // units of the one captured here.
             RhinoDocument = RhinoDoc.ActiveDoc;
         }
 
@@ -51,6 +48,7 @@ namespace Sasquatch
         /// to store data in output parameters.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
+            RhinoDocument = RhinoDoc.ActiveDoc;
             // The four flags choose which form of the unit name is returned; changing them changes
             // the output text that downstream components may match.
             DA.SetData(0, RhinoDocument.GetUnitSystemName(true, false, false, true));

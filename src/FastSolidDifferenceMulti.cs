@@ -178,8 +178,7 @@ namespace Sasquatch
 									// An empty result is taken to mean either the piece lies fully
 									// inside the cutter or nothing happened. The start of its
 									// first edge decides which: the piece is kept only if that
-									// point is outside the cutter. A null result drops the piece,
-									// unlike the strict branch.
+									// point is outside the cutter.
 									if (parts.Length == 0) {
 										if (!cutter.Brep.IsPointInside(rem.Brep.Edges[0].PointAtStart, tolerance, true))
 											subtracted.Add(rem);
@@ -191,6 +190,9 @@ namespace Sasquatch
 												subtracted.Add(new BrepBB(part, accurate));
 										}
 									}
+								} else {
+									// As in the strict branch, a failed boolean keeps the piece uncut.
+									subtracted.Add(rem);
 								}
 							}
 						}
@@ -360,9 +362,10 @@ namespace Sasquatch
 				}
 
 				// With no curve or point intersections, the two solids are either nested or apart.
-				// One boundary point of b2 tests which.
+				// One boundary point of b2 tests which. A brep inside b2 is left to the boolean,
+				// which cuts it out as a void.
 				if (!brep.IsPointInside(b2.Edges[0].PointAtStart, 0.00001, false))
-					return Relation.Outside;
+					return b2.IsPointInside(brep.Edges[0].PointAtStart, 0.00001, false) ? Relation.Intersecting : Relation.Outside;
 
 				return Relation.Inside;
 			}

@@ -485,7 +485,7 @@ namespace Sasquatch
             Outside = 2
         }
 
-        // Determines whether the second brep intersects, lies inside or lies outside the first brep
+        // Determines whether the two breps intersect, lie one inside the other or lie apart
         private static Relation BrepBrep(Brep brep, BoundingBox bbox, Brep b2, BoundingBox bbox2)
         {
             BoundingBox box = bbox2;
@@ -508,10 +508,9 @@ namespace Sasquatch
             {
                 return Relation.Intersecting;
             }
-            // With no crossing curves or points, b2 lies wholly on one side of brep's boundary.
-            // One point on b2's first edge therefore decides inside or outside. Only b2 inside
-            // brep is tested here.
-            if (!brep.IsPointInside(b2.Edges[0].PointAtStart, 0.00001, false))
+            // With no crossing curves or points, the two breps are either nested or apart. One point
+            // on each brep's first edge decides whether it lies inside the other.
+            if (!brep.IsPointInside(b2.Edges[0].PointAtStart, 0.00001, false) && !b2.IsPointInside(brep.Edges[0].PointAtStart, 0.00001, false))
             {
                 return Relation.Outside;
             }

@@ -238,6 +238,11 @@ namespace Sasquatch
                 // Add the result to our list to return
                 rremainder.AddRange(unions);
             }
+            else
+            {
+                // When the union fails, the touching breps are returned unchanged rather than lost
+                rremainder.AddRange(rintersect);
+            }
 
             // Set the union
             rc.Union = rremainder;
@@ -413,7 +418,7 @@ namespace Sasquatch
         }
 
 
-        // Determines whether the second brep intersects, lies inside or lies outside the first brep
+        // Determines whether the two breps intersect, lie one inside the other or lie apart
         private static Relation BrepBrep(Brep brep, BoundingBox bbox, Brep b2, BoundingBox bbox2)
         {
             BoundingBox box = bbox2;
@@ -436,9 +441,9 @@ namespace Sasquatch
             {
                 return Relation.Intersecting;
             }
-            // With no crossings, one point on b2's first edge decides whether b2 is inside brep.
-            // The reverse case is not tested.
-            if (!brep.IsPointInside(b2.Edges[0].PointAtStart, 0.00001, false))
+            // With no crossings, one point on each brep's first edge decides whether it lies inside
+            // the other.
+            if (!brep.IsPointInside(b2.Edges[0].PointAtStart, 0.00001, false) && !b2.IsPointInside(brep.Edges[0].PointAtStart, 0.00001, false))
             {
                 return Relation.Outside;
             }

@@ -70,10 +70,10 @@ namespace Sasquatch
                 totalParams.AddRange(paramsB);
             }
             Curve[] segments;
-            // Splitting with an empty parameter list is avoided; with no crossings the unsplit
-            // curve forms the only segment.
+            // Splitting with an empty parameter list is avoided; with no crossings, or crossings
+            // only at the curve's ends where Split fails, the unsplit curve forms the only segment.
             if (totalParams.Count > 0)
-                segments = curve.Split(totalParams);
+                segments = curve.Split(totalParams) ?? new Curve[] { curve };
             else
                 segments = new Curve[] { curve };
 

@@ -53,12 +53,19 @@ namespace Sasquatch
             // loop.
             foreach (int index in new List<int>(edgeIndices))
             {
-                // Drops indices past the edge count and edges without exactly two faces, such as
-                // naked or non-manifold ones. A negative index is not caught and throws.
-                if ((brep.Edges.Count <= index || brep.Edges[index].AdjacentFaces().Length != 2))
+                // Drops negative indices, indices past the edge count and edges without exactly
+                // two faces, such as naked or non-manifold ones.
+                if ((index < 0 || brep.Edges.Count <= index || brep.Edges[index].AdjacentFaces().Length != 2))
                 {
-                    // Remove takes out only the first occurrence, so a duplicated bad index leaves
-                    // a copy behind.
+                    // The dropped edge's radii go with it. The last radius stays, since it also
+                    // serves the edges past the end of its list.
+                    int position = edgeIndices.IndexOf(index);
+                    if (position < startRadii.Count - 1)
+                        startRadii.RemoveAt(position);
+                    if (position < endRadii.Count - 1)
+                        endRadii.RemoveAt(position);
+                    // Remove takes out the first occurrence, the one whose radii went above; the
+                    // loop meets each copy of a repeated bad index.
                     edgeIndices.Remove(index);
                 }
             }

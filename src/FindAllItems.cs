@@ -59,6 +59,9 @@ namespace Sasquatch
             if (list.Count > 0)
                 for (int i = 0; i < list.Count; i++)
                 {
+                    // A null item matches nothing.
+                    if (list[i] == null)
+                        continue;
                     dynamic current = ConvertGoo(list[i]);
                     // Types must match exactly, so an integer 1 and a number 1.0 never match;
                     // unconverted goo falls back to reference equality.

@@ -62,7 +62,10 @@ namespace Sasquatch
             for (int i = 0; i < loopVal; i++)
             {
                 // Each replacement runs on the output of the previous one, so order matters: with
-                // Find "a","b" and Replace "b","c", the text "a" becomes "c".
+                // Find "a","b" and Replace "b","c", the text "a" becomes "c". An empty Find
+                // text matches nothing, so its pair is skipped.
+                if (string.IsNullOrEmpty(findInput[i]))
+                    continue;
                 newString = text.Replace(findInput[i], replaceInput[i]);
                 text = newString; // Update original string to allow for compounded strings
             }

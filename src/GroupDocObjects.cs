@@ -25,8 +25,6 @@ namespace Sasquatch
         public GroupDocObjects()
           : base("Group Document Objects", "GroupObjs", "Groups lists of geometry within the document if the geometry is referenced geometry.", "Sasquatch", "Utilities")
         {
-            // The document is captured once at construction, so objects are grouped in whichever
-            // document was active when the component was created.
             this.RhinoDocument = RhinoDoc.ActiveDoc;
         }
         /// <summary>
@@ -60,11 +58,13 @@ namespace Sasquatch
             
             if (activeVal)
             {
+                RhinoDocument = RhinoDoc.ActiveDoc;
                 var objGuid = new List<Guid>();
                 // ReferenceID is only meaningful for geometry referenced from the document; for
                 // other geometry it does not point to any object in the document.
                 foreach (var g in inputGeom)
-                    objGuid.Add(g.ReferenceID);
+                    if (g != null)
+                        objGuid.Add(g.ReferenceID);
                 // Each solve with Activate true adds a new group, so repeated solves create
                 // repeated groups.
                 RhinoDocument.Groups.Add(objGuid);

@@ -61,8 +61,8 @@ namespace Sasquatch
                 if ((list.Count < num))
                     num = list.Count;
 
-                // A negative num is not clamped and makes RemoveRange throw.
-                list.RemoveRange(0, num);
+                // A negative num removes nothing.
+                list.RemoveRange(0, Math.Max(num, 0));
             }
             DA.SetDataList(0, list);
         }

@@ -61,7 +61,7 @@ namespace Sasquatch
                 if ((list.Count < num))
                     num = list.Count;
 
-                list.RemoveRange(0, num);
+                list.RemoveRange(0, Math.Max(num, 0));
                 list.Reverse();
             }
             DA.SetDataList(0, list);

@@ -21,7 +21,6 @@ namespace Sasquatch
         public RenameBlock()
           : base("Rename Block", "RenameBlk", "Renames blocks inside the active document.", "Sasquatch", "Utilities")
         {
-            // The active document is captured at construction; renames act on that document only.
             this.RhinoDocument = RhinoDoc.ActiveDoc;
         }
 
@@ -67,6 +66,7 @@ namespace Sasquatch
             if (!DA.GetData(3, ref activation)) { return; }
             
             
+            RhinoDocument = RhinoDoc.ActiveDoc;
             // Find looks up the definition by its name; an unknown name produces false.
             InstanceDefinition instanceDef = RhinoDocument.InstanceDefinitions.Find(key);
 

@@ -95,6 +95,7 @@ namespace Sasquatch
             var result = DA.GetData(0, ref geomObj);
             var toggle = false;
             if (!DA.GetData(1, ref toggle)) { return; }
+            RhinoDocument = RhinoDoc.ActiveDoc;
 
             // Clearing only on the first iteration stops later items in the same solve from
             // undoing earlier selections.

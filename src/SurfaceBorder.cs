@@ -73,7 +73,7 @@ namespace Sasquatch
                     }
                 }
             }
-            else if (brep.Faces.Count != 1)
+            else if (brep == null || brep.Faces.Count != 1)
             {
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Surface was not valid.");
             }

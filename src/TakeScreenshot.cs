@@ -16,10 +16,9 @@ namespace Sasquatch
     public class TakeScreenshot : GH_Component
     {
         /// <summary>
-        /// The document is captured once, when the component is constructed, and is not re-read on
-        /// each solve.
+        /// The document is captured when the component is constructed, and again on each solve.
         /// </summary>
-        readonly RhinoDoc RhinoDocument = RhinoDoc.ActiveDoc;
+        RhinoDoc RhinoDocument = RhinoDoc.ActiveDoc;
 
         public TakeScreenshot()
             : base("View Capture", "ViewCap",
@@ -56,6 +55,7 @@ namespace Sasquatch
 
             // Success stays false unless a bitmap is actually rendered and saved.
             bool success = false;
+            RhinoDocument = RhinoDoc.ActiveDoc;
             // The second argument is false, so the name is matched against viewport titles rather
             // than view captions.
             RhinoView view = RhinoDocument.Views.Find(viewport, false);
@@ -80,6 +80,7 @@ namespace Sasquatch
                 {
                     success = false;
                 }
+                bitmap?.Dispose();
             }
             DA.SetData(0, success);
         }

@@ -89,7 +89,7 @@ namespace Sasquatch
                             {
                                 tvals.Add(inters.ParameterA);
                             }
-                            idCrvs.AddRange(c.Split(tvals));
+                            idCrvs.AddRange(c.Split(tvals) ?? new Curve[] { c });
                         }
                         else
                         {
@@ -143,7 +143,7 @@ namespace Sasquatch
                     // Parameters gathered from several planes arrive out of order, so they are
                     // sorted before splitting.
                     tvals.Sort();
-                    idCrvs.AddRange(curve.Split(tvals));
+                    idCrvs.AddRange(curve.Split(tvals) ?? new Curve[] { curve });
                 }
                 else
                 {

@@ -87,7 +87,7 @@ namespace Sasquatch
                 // Split expects parameters in ascending order, so the event parameters are sorted
                 // first.
                 tvals.Sort();
-                idCrvs.AddRange(curve.Split(tvals));
+                idCrvs.AddRange(curve.Split(tvals) ?? new Curve[] { curve });
             }
             else
             {

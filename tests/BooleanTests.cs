@@ -78,11 +78,11 @@ namespace Sasquatch.Tests
         }
 
         [Fact]
-        public void StrictCheckKeepsBrepsWhoseBoxesOverlapButThatStayApart()
+        public void UnionKeepsBrepsWhoseBoxesOverlapButThatStayApart()
         {
             // The loose check hands the box and the tilted face to the union, which finds no crossing.
-            Assert.Empty(Solve("Fast Solid Union", false, false, "box 0,0,0 1,1,1|" + Tilted).Out(0));
-            Assert.Equal(2, Solve("Fast Solid Union", false, true, "box 0,0,0 1,1,1|" + Tilted).Out(0).Count);
+            foreach (bool strict in new[] { false, true })
+                Assert.Equal(2, Solve("Fast Solid Union", false, strict, "box 0,0,0 1,1,1|" + Tilted).Out(0).Count);
         }
 
         [Fact]
@@ -116,12 +116,17 @@ namespace Sasquatch.Tests
         [Fact]
         public void BooleansOfNestedSolids()
         {
-            Assert.Equal("Brep (6 faces, closed solid, box 0,0,0 to 3,3,3)", Show(TestHost.Solve("Fast Solid Union", "box 0,0,0 3,3,3|box 1,1,1 2,2,2"), 0));
-            Assert.Equal("Brep (6 faces, closed solid, box 1,1,1 to 2,2,2)", Show(TestHost.Solve("Fast Solid Intersect", "box 0,0,0 3,3,3", "box 1,1,1 2,2,2"), 0));
-            var hollow = (Rhino.Geometry.Brep)Assert.Single(TestHost.Solve("Fast Solid Difference", "box 0,0,0 3,3,3", "box 1,1,1 2,2,2").Out(0));
-            Assert.True(hollow.IsSolid);
-            Assert.False(hollow.IsPointInside(new Rhino.Geometry.Point3d(1.5, 1.5, 1.5), 0.001, false));
-            Assert.True(hollow.IsPointInside(new Rhino.Geometry.Point3d(0.5, 0.5, 0.5), 0.001, true));
+            string outer = "box 0,0,0 3,3,3", inner = "box 1,1,1 2,2,2";
+            foreach (bool strict in new[] { false, true })
+            {
+                Assert.Equal("Brep (6 faces, closed solid, box 0,0,0 to 3,3,3)", Show(Solve("Fast Solid Union", true, strict, outer + "|" + inner), 0));
+                Assert.Equal("Brep (6 faces, closed solid, box 1,1,1 to 2,2,2)", Show(Solve("Fast Solid Intersect", true, strict, outer, inner), 0));
+                Assert.Equal("Brep (6 faces, closed solid, box 1,1,1 to 2,2,2)", Show(Solve("Fast Solid Intersect", true, strict, inner, outer), 0));
+                var hollow = (Rhino.Geometry.Brep)Assert.Single(Solve("Fast Solid Difference", true, strict, outer, inner).Out(0));
+                Assert.True(hollow.IsSolid);
+                Assert.False(hollow.IsPointInside(new Rhino.Geometry.Point3d(1.5, 1.5, 1.5), 0.001, false));
+                Assert.True(hollow.IsPointInside(new Rhino.Geometry.Point3d(0.5, 0.5, 0.5), 0.001, true));
+            }
         }
 
         [Fact]
@@ -146,6 +151,9 @@ namespace Sasquatch.Tests
             var open = TestHost.Solve("Fast Trim Curve with Breps", "-5,0.5,0.5 15,0.5,0.5", "0.5,0,0 0.5,1,0 0.5,1,1 0.5,0,1 0.5,0,0");
             Assert.Empty(open.Out(0));
             Assert.Equal(2, open.Out(1).Count);
+            var touching = TestHost.Solve("Fast Trim Curve with Breps", "-5,0.5,0.5 0,0.5,0.5", "box 0,0,0 1,1,1");
+            Assert.Empty(touching.Out(0));
+            Assert.Equal("Curve (open, length 5: -5,0.5,0.5 0,0.5,0.5)", Show(touching, 1));
         }
     }
 }

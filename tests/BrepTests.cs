@@ -132,6 +132,7 @@ namespace Sasquatch.Tests
             Assert.Equal(new[] { "Brep (8 faces, closed solid, box 0,0,0 to 10,10,10)" }, Shown(TestHost.Solve("Fillet Edges Variable", useTasks, Box, "0|1", "1")));
             string Fillet(params string[] args) => Loops(TestHost.Solve("Fillet Edges Variable", useTasks, new[] { Box }.Concat(args).ToArray()));
             Assert.Equal(Fillet("0|1", "1"), Fillet("0|1|99", "1"));
+            Assert.Equal(Fillet("0|1", "1|2"), Fillet("0|99|1", "1|5|2"));
         }
 
         [Fact]

@@ -55,6 +55,9 @@ namespace Sasquatch.Tests
             var corners = new[] { P(0, 0, 0), P(10, 0, 0), P(10, 10, 0), P(0, 10, 0) };
             Assert.Equal(corners.OrderBy(p => p.X).ThenBy(p => p.Y), hull.Out(0).Cast<Point3d>().OrderBy(p => p.X).ThenBy(p => p.Y));
             Assert.Equal(corners.Concat(corners.Take(1)), Points(hull.Out(1).Single()));
+            var none = TestHost.Solve("2D Convex Hull From Planes", "0,0,0 0,0,1", "0,0,0 -1,0,0");
+            Assert.Empty(none.Out(1));
+            Assert.Empty(none.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
@@ -75,8 +78,10 @@ namespace Sasquatch.Tests
             Assert.Equal(new Vector3d(0, 1, 0), normals[2]);
             Assert.Equal(new object[] { Vector3d.Zero, new Vector3d(-1, 1, 0), Vector3d.Zero }, open.Out(1));
             var closed = TestHost.Solve("Bisect Curve Corners", "0,0,0 10,0,0 10,10,0 0,10,0 0,0,0");
-            Assert.Equal(new object[] { new Vector3d(-1, -1, 0), new Vector3d(-1, 1, 0), new Vector3d(-1, -1, 0), new Vector3d(1, -1, 0) }, closed.Out(1));
+            Assert.Equal(new object[] { new Vector3d(1, 1, 0), new Vector3d(-1, 1, 0), new Vector3d(-1, -1, 0), new Vector3d(1, -1, 0) }, closed.Out(1));
             Assert.Equal(P(0, 0, 0), ((Plane)closed.Out(0)[0]).Origin);
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(0, Vector3d.VectorAngle(((Plane)closed.Out(0)[i]).XAxis, (Vector3d)closed.Out(1)[i]), 9);
         }
 
         [Fact]
@@ -156,7 +161,9 @@ namespace Sasquatch.Tests
             {
                 Assert.Equal(new[] { P(0, 0, -5), P(0, 0, 0) }, Points(TestHost.Solve(name, curve, "0,0,0 0,0,1", "true").Out(0).Single()));
                 Assert.Equal(new[] { P(10, 0, 0), P(10, 0, 5) }, Points(TestHost.Solve(name, curve, "0,0,0 0,0,1", "false").Out(0).Single()));
+                Assert.Equal(new[] { P(0, 0, -5), P(0, 0, 0) }, Points(TestHost.Solve(name, "0,0,-5 0,0,0", "0,0,0 0,0,1", "true").Out(0).Single()));
             }
+            Assert.Single(TestHost.Solve("Trim Curve with Many Planes", "0,0,-5 0,0,0", "0,0,0 0,0,1", "true", "false").Out(0));
         }
 
         [Fact]

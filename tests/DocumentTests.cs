@@ -24,6 +24,15 @@ namespace Sasquatch.Tests
             return path;
         }
 
+        /// <summary>Runs the action with a new document active, as when the user opens another file.</summary>
+        static void InAnotherDocument(Action action)
+        {
+            var first = RhinoDoc.ActiveDoc;
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            try { action(); }
+            finally { RhinoDoc.ActiveDoc = first; }
+        }
+
         [Fact]
         public void TolerancesAreTheDocumentsScaledByTheFactor()
         {
@@ -42,6 +51,11 @@ namespace Sasquatch.Tests
                 Assert.Equal(new object[] { "in" }, Host.Solve(component).Out(0));
             }
             finally { Doc.ModelUnitSystem = UnitSystem.Millimeters; }
+            InAnotherDocument(() =>
+            {
+                Doc.ModelUnitSystem = UnitSystem.Inches;
+                Assert.Equal(new object[] { "in" }, Host.Solve(component).Out(0));
+            });
         }
 
         [Fact]
@@ -57,6 +71,17 @@ namespace Sasquatch.Tests
 
             Assert.Equal(new object[] { false }, TestHost.Solve("Group Document Objects", "box 0,0,0 1,1,1|0,0,0 1,0,0", "false").Out(0));
             Assert.Equal(groups + 1, Doc.Groups.Members.Count);
+
+            var late = TestHost.Create("Group Document Objects");
+            InAnotherDocument(() =>
+            {
+                late.Params.Input[0].AddVolatileData(Host.Parse("Geometry", "box 0,0,0 1,1,1"));
+                late.Params.Input[0].AddVolatileData(null);
+                late.Params.Input[1].AddVolatileData(true);
+                late.ComputeData();
+                Assert.Equal(new object[] { true }, late.Out(0));
+                Assert.Single(Assert.Single(Doc.Groups.Members));
+            });
         }
 
         static Guid SolveSelect(GH_Component component, string select)
@@ -78,6 +103,7 @@ namespace Sasquatch.Tests
             var skipped = SolveSelect(component, "false");
             Assert.Equal(new object[] { false }, component.Out(0));
             Assert.DoesNotContain(skipped, Doc.Objects.Selected);
+            InAnotherDocument(() => Assert.Contains(SolveSelect(component, "true"), Doc.Objects.Selected));
         }
 
         [Fact]
@@ -120,6 +146,14 @@ namespace Sasquatch.Tests
             Assert.Equal("A gate", Doc.InstanceDefinitions.Find("Portal").Description);
             Assert.Equal(new object[] { false }, TestHost.Solve("Rename Block", "Nowhere", "Arch", "-", "true").Out(0));
             Assert.Null(Doc.InstanceDefinitions.Find("Arch"));
+
+            var late = TestHost.Create("Rename Block");
+            InAnotherDocument(() =>
+            {
+                Doc.InstanceDefinitions.Add("Window", "A window");
+                Assert.Equal(new object[] { true }, Host.Solve(late, "Window", "Hatch", "-", "true").Out(0));
+                Assert.Equal("A window", Doc.InstanceDefinitions.Find("Hatch").Description);
+            });
         }
 
         [Fact]

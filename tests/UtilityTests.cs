@@ -55,16 +55,16 @@ namespace Sasquatch.Tests
         [Fact]
         public void ASolveExceptionBecomesAnErrorMessage()
         {
-            Assert.StartsWith("Solution exception:", TestHost.Solve("Remove First Item", "a|b|c", "-1").RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
             Assert.StartsWith("Solution exception:", TestHost.Solve("Text Regex Split", "abc", "(").RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
             foreach (bool useTasks in new[] { true, false })
-                Assert.StartsWith("Solution exception:", TestHost.Solve("Fillet Edges Variable", useTasks, "box 0,0,0 1,1,1", "-1", "1").RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+                Assert.StartsWith("Solution exception:", TestHost.Solve("Fast Trim Curve with Breps", useTasks, "", "box 0,0,0 1,1,1").RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
         }
 
         [Fact]
         public void ReplaceTextAppliesEachPairToTheLastResult()
         {
             Assert.Equal(new object[] { "ccc" }, TestHost.Solve("Replace Text List", "abc", "a|b", "b|c").Out(0));
+            Assert.Equal(new object[] { "xbc" }, TestHost.Solve("Replace Text List", "abc", "a|", "x|y").Out(0));
         }
 
         [Fact]

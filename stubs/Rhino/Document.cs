@@ -13,7 +13,7 @@ namespace Rhino
 
     public class RhinoDoc
     {
-        public static RhinoDoc ActiveDoc { get; } = new RhinoDoc();
+        public static RhinoDoc ActiveDoc { get; set; } = new RhinoDoc();
 
         public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
         public double ModelAbsoluteTolerance { get; set; } = 0.001;

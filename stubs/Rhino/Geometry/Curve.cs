@@ -59,11 +59,13 @@ namespace Rhino.Geometry
             Enumerable.Range(0, Points.Count - 1).Select(i => (Curve)new NurbsCurve(new[] { Points[i], Points[i + 1] })).ToArray();
 
         /// <summary>Splits at the parameters inside the domain; a closed curve splits into as many
-        /// pieces as parameters, its seam inside the last piece unless a parameter falls on it.</summary>
+        /// pieces as parameters, its seam inside the last piece unless a parameter falls on it.
+        /// Null when no parameter lies inside the domain.</summary>
         public Curve[] Split(IEnumerable<double> t)
         {
             double end = Points.Count - 1;
             var cuts = t.Where(x => x > 1e-9 && x < end - 1e-9).Distinct().OrderBy(x => x).ToList();
+            if (cuts.Count == 0) return null;
             if (IsClosed && cuts.Count > 0 && !t.Any(x => x <= 1e-9 || x >= end - 1e-9))
             {
                 var pieces = new List<Curve>();
