@@ -66,7 +66,7 @@ namespace Rhino.Geometry
             double end = Points.Count - 1;
             var cuts = t.Where(x => x > 1e-9 && x < end - 1e-9).Distinct().OrderBy(x => x).ToList();
             if (cuts.Count == 0) return null;
-            if (IsClosed && cuts.Count > 0 && !t.Any(x => x <= 1e-9 || x >= end - 1e-9))
+            if (IsClosed && !t.Any(x => x <= 1e-9 || x >= end - 1e-9))
             {
                 var pieces = new List<Curve>();
                 for (int i = 0; i < cuts.Count - 1; i++) pieces.Add(SubCurve(cuts[i], cuts[i + 1]));
