@@ -62,17 +62,17 @@ namespace Sasquatch
 		{
 			base.AppendAdditionalMenuItems(menu);
 
-			ToolStripMenuItem ab = GH_DocumentObject.Menu_AppendItem(menu, "Compute Bounding Boxes", new System.EventHandler(this.Menu_ComputeClicked), true, computeBB);
-			ToolStripMenuItem bc = GH_DocumentObject.Menu_AppendItem(menu, "Accurate Bounding Boxes", new System.EventHandler(this.Menu_BoundingClicked), true, strictBounding);
-			ToolStripMenuItem cd = GH_DocumentObject.Menu_AppendItem(menu, "Strict Intersection Check", new System.EventHandler(this.Menu_IntersectionClicked), true, trueIntersection);
+			ToolStripMenuItem computeItem = GH_DocumentObject.Menu_AppendItem(menu, "Compute Bounding Boxes", new System.EventHandler(this.Menu_ComputeClicked), true, computeBB);
+			ToolStripMenuItem accurateItem = GH_DocumentObject.Menu_AppendItem(menu, "Accurate Bounding Boxes", new System.EventHandler(this.Menu_BoundingClicked), true, strictBounding);
+			ToolStripMenuItem intersectionItem = GH_DocumentObject.Menu_AppendItem(menu, "Strict Intersection Check", new System.EventHandler(this.Menu_IntersectionClicked), true, trueIntersection);
 			// The item reads as the opposite of retainBB, so it is checked when cut pieces get
 			// their own fresh boxes.
-			ToolStripMenuItem de = GH_DocumentObject.Menu_AppendItem(menu, "Recompute Bounds of Cut Objects", new System.EventHandler(this.Menu_RetainBBClicked), true, !retainBB);
+			ToolStripMenuItem recomputeItem = GH_DocumentObject.Menu_AppendItem(menu, "Recompute Bounds of Cut Objects", new System.EventHandler(this.Menu_RetainBBClicked), true, !retainBB);
 
-			ab.ToolTipText = "When checked computes bonding boxes to see if they intersect before performing boolean. If the breps are known to intersect, uncheck this for faster calculations.";
-			bc.ToolTipText = "When checked computes accurate bounding boxes to check if boolean difference computing should occur. Unchecking computes loose bounding boxes, which may be faster in some siuations.";
-			cd.ToolTipText = "When checked computes if objects truly intersect before computing boolean difference. May speed up calculations in certain cases.";
-			de.ToolTipText = "When checked the bounding box is recomputed every time an object is cut by another object. May speed up calculations in certain cases.";
+			computeItem.ToolTipText = "When checked computes bonding boxes to see if they intersect before performing boolean. If the breps are known to intersect, uncheck this for faster calculations.";
+			accurateItem.ToolTipText = "When checked computes accurate bounding boxes to check if boolean difference computing should occur. Unchecking computes loose bounding boxes, which may be faster in some siuations.";
+			intersectionItem.ToolTipText = "When checked computes if objects truly intersect before computing boolean difference. May speed up calculations in certain cases.";
+			recomputeItem.ToolTipText = "When checked the bounding box is recomputed every time an object is cut by another object. May speed up calculations in certain cases.";
 		}
 		private void Menu_ComputeClicked(Object sender, System.EventArgs e)
 		{

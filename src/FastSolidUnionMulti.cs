@@ -110,12 +110,12 @@ namespace Sasquatch
         {
             base.AppendAdditionalMenuItems(menu);
 
-            ToolStripMenuItem setting1 = GH_DocumentObject.Menu_AppendItem(menu, "Accurate Bounding Boxes", new EventHandler(Menu_BoundingClicked), true, this.strictBounding);
-            ToolStripMenuItem setting2 = GH_DocumentObject.Menu_AppendItem(menu, "Strict Intersection Check", new EventHandler(Menu_IntersectionClicked), true, this.trueIntersection);
+            ToolStripMenuItem accurateItem = GH_DocumentObject.Menu_AppendItem(menu, "Accurate Bounding Boxes", new EventHandler(Menu_BoundingClicked), true, this.strictBounding);
+            ToolStripMenuItem intersectionItem = GH_DocumentObject.Menu_AppendItem(menu, "Strict Intersection Check", new EventHandler(Menu_IntersectionClicked), true, this.trueIntersection);
 
-            setting1.ToolTipText = "When checked computes accurate bounding boxes to check if boolean intersection computing should occur." +
+            accurateItem.ToolTipText = "When checked computes accurate bounding boxes to check if boolean intersection computing should occur." +
                 " Unchecking computes loose bounding boxes, which may be faster in some siuations.";
-            setting2.ToolTipText = "When checked computes if objects truly intersect before computing boolean intersection." +
+            intersectionItem.ToolTipText = "When checked computes if objects truly intersect before computing boolean intersection." +
                 " May speed up calculations in certain cases.";
         }
 
