@@ -189,7 +189,7 @@ namespace Sasquatch
             foreach (BrepBB bb in setA)
             {
                 // Check if brep in A intersects with any in B
-                Boolean tevent = false;
+                Boolean intersects = false;
                 foreach (BrepBB bb2 in setB)
                 {
                     // Non-strict mode keeps a pair whenever their boxes overlap. Strict mode keeps
@@ -198,13 +198,13 @@ namespace Sasquatch
                     if ((!strict && !Excludes(bb.BoundingBox, bb2.BoundingBox)) ||
                         (strict && BrepBrep(bb.Brep, bb.BoundingBox, bb2.Brep, bb2.BoundingBox) != Relation.Outside))
                     {
-                        tevent = true;
+                        intersects = true;
                         break;
                     }
                 }
 
                 // Brep in A intersects with at least one in B
-                if (tevent)
+                if (intersects)
                 {
                     altered_A.Add(bb);
                 }
@@ -222,19 +222,19 @@ namespace Sasquatch
             foreach (BrepBB bb2 in setB)
             {
                 // Check if brep in B intersects with any in A
-                Boolean tevent = false;
+                Boolean intersects = false;
                 foreach (BrepBB bb1 in setA)
                 {
                     if ((!strict && !Excludes(bb1.BoundingBox, bb2.BoundingBox)) ||
                         (strict && BrepBrep(bb1.Brep, bb1.BoundingBox, bb2.Brep, bb2.BoundingBox) != Relation.Outside))
                     {
-                        tevent = true;
+                        intersects = true;
                         break;
                     }
                 }
 
                 // Brep in B intersects with at least one in A
-                if (tevent)
+                if (intersects)
                 {
                     altered_B.Add(bb2);
                 }
@@ -305,7 +305,7 @@ namespace Sasquatch
                     // work then keeps the settings in force when the solve began, even if the menu
                     // is toggled.
                     Boolean strict = this.trueIntersection;
-                    Boolean sboundy = this.strictBounding;
+                    Boolean accurate = this.strictBounding;
 
                     // Cache bounding boxes and get Brep with bounding box into set A
                     List<BrepBB> setA = new List<BrepBB>();
@@ -319,7 +319,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            BoundingBox box = brepa.GetBoundingBox(sboundy);
+                            BoundingBox box = brepa.GetBoundingBox(accurate);
 
                             setA.Add(new BrepBB(brepa, box));
 
@@ -339,7 +339,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            BoundingBox box = brepb.GetBoundingBox(sboundy);
+                            BoundingBox box = brepb.GetBoundingBox(accurate);
 
                             setB.Add(new BrepBB(brepb, box));
 
@@ -392,7 +392,7 @@ namespace Sasquatch
                     }
 
                     Boolean strict = this.trueIntersection;
-                    Boolean sboundy = this.strictBounding;
+                    Boolean accurate = this.strictBounding;
 
                     // Cache bounding boxes and get Brep with bounding box into set A
                     List<BrepBB> setA = new List<BrepBB>();
@@ -404,7 +404,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            BoundingBox box = brepa.GetBoundingBox(sboundy);
+                            BoundingBox box = brepa.GetBoundingBox(accurate);
 
                             setA.Add(new BrepBB(brepa, box));
 
@@ -422,7 +422,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            BoundingBox box = brepb.GetBoundingBox(sboundy);
+                            BoundingBox box = brepb.GetBoundingBox(accurate);
 
                             setB.Add(new BrepBB(brepb, box));
 

@@ -184,26 +184,26 @@ namespace Sasquatch
             foreach (BrepBB brep in breps)
             {
                 // Check intersection status
-                Boolean int_status = false;
+                Boolean intersects = false;
                 // A copy is iterated because Remove on the original list would break the enclosing
                 // foreach.
-                var othereds = new List<BrepBB>(breps); // Container so we don't modify iterator
+                var others = new List<BrepBB>(breps); // Container so we don't modify iterator
                 // Remove drops this BrepBB instance only. A brep listed twice has two BrepBB
                 // entries, so each copy counts as touching the other.
-                othereds.Remove(brep); // Don't check for collisions with identity!
-                foreach (BrepBB brep2 in othereds)
+                others.Remove(brep); // Don't check for collisions with identity!
+                foreach (BrepBB brep2 in others)
                 {
                     // Each brep is compared with all others until the first hit, up to n x (n - 1)
                     // checks in total.
                     if ((!strict && !Excludes(brep.BoundingBox, brep2.BoundingBox)) ||
                         (strict && BrepBrep(brep.Brep, brep.BoundingBox, brep2.Brep, brep2.BoundingBox) != Relation.Outside))
                     {
-                        int_status = true;
+                        intersects = true;
                         break;
                     }
                 }
 
-                if (int_status)
+                if (intersects)
                 {
                     intersect.Add(brep);
                 }
@@ -284,7 +284,7 @@ namespace Sasquatch
                     // Flags are copied to locals so the task uses the settings in force when the
                     // solve began.
                     Boolean strict = trueIntersection;
-                    Boolean sboundy = strictBounding;
+                    Boolean accurate = strictBounding;
 
                     // Cache bounding boxes and get Brep with bounding box into list
                     List<BrepBB> breps = new List<BrepBB>();
@@ -298,7 +298,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            BoundingBox box = brep.GetBoundingBox(sboundy);
+                            BoundingBox box = brep.GetBoundingBox(accurate);
 
                             breps.Add(new BrepBB(brep, box));
 
@@ -341,7 +341,7 @@ namespace Sasquatch
                     }
 
                     Boolean strict = trueIntersection;
-                    Boolean sboundy = strictBounding;
+                    Boolean accurate = strictBounding;
 
 
                     // Cache bounding boxes and get Brep with bounding box into list
@@ -354,7 +354,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            BoundingBox box = brep.GetBoundingBox(sboundy);
+                            BoundingBox box = brep.GetBoundingBox(accurate);
 
                             breps.Add(new BrepBB(brep, box));
 
