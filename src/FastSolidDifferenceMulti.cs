@@ -344,8 +344,7 @@ namespace Sasquatch
 
 		private static Relation BrepBrep(Brep brep, BoundingBox bbox, Brep b2, BoundingBox bbox2)
 		{
-			var b2_boundingBox = bbox2;
-			if(!Excludes(bbox, b2_boundingBox)) {
+			if(!Excludes(bbox, bbox2)) {
 				Rhino.Geometry.Curve[] c;
 				Rhino.Geometry.Point3d[] p;
 				// The intersection tolerance is fixed here and ignores the component's Tolerance

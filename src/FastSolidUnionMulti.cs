@@ -421,17 +421,16 @@ namespace Sasquatch
         // Determines whether the two breps intersect, lie one inside the other or lie apart
         private static Relation BrepBrep(Brep brep, BoundingBox bbox, Brep b2, BoundingBox bbox2)
         {
-            BoundingBox box = bbox2;
             // The cheap box test runs first, so the costly intersection only runs for overlapping
             // boxes.
-            if (Excludes(bbox, box))
+            if (Excludes(bbox, bbox2))
             {
                 return Relation.Outside;
             }
             Curve[] ci; Point3d[] pi;
             // The intersection uses a fixed 0.0001 tolerance, independent of the union tolerance
             // input.
-            bool rc = Rhino.Geometry.Intersect.Intersection.BrepBrep(brep, b2, 0.0001, out ci, out pi);
+            Rhino.Geometry.Intersect.Intersection.BrepBrep(brep, b2, 0.0001, out ci, out pi);
             // If curves of intersection
             if (ci != null && ci.Length > 0)
             {
