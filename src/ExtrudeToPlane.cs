@@ -176,10 +176,10 @@ namespace Sasquatch
                 {
                     var crv = (geo as Curve);
                     crv.Transform(planningTransform); //moves curve so that opposite plane reference line fimrly intersects geomtry
-                    var temp = Rhino.Geometry.Surface.CreateExtrusion(crv, direction);
-                    if ((temp != null))
+                    var surface = Rhino.Geometry.Surface.CreateExtrusion(crv, direction);
+                    if (surface != null)
                     {
-                        extentObj = temp.ToBrep();
+                        extentObj = surface.ToBrep();
                         // Splitting kinked faces gives later trims and caps faces that are smooth.
                         extentObj.Faces.SplitKinkyFaces();
                         extent = extentObj;
@@ -204,16 +204,15 @@ namespace Sasquatch
 
                 if (extent != null)
                 {
-                                // VectorAngle returns radians from 0 to pi; the variable holds an
-                                // angle, not a dot product.
-                                var dot = Vector3d.VectorAngle(direction, plane.Normal);
+                    // VectorAngle returns radians from 0 to pi.
+                    var angle = Vector3d.VectorAngle(direction, plane.Normal);
 
                     // Trimming is skipped only when the shape is flat and the plane is exactly
                     // perpendicular to the direction. The untrimmed extrusion is passed through in
                     // that case.
-                    if (offset != 0 || (dot != 0 && dot != System.Math.PI))
+                    if (offset != 0 || (angle != 0 && angle != System.Math.PI))
                     {
-                        if (dot > (System.Math.PI / 2)) //if normal faces away from direction
+                        if (angle > (System.Math.PI / 2)) //if normal faces away from direction
                         {
                             // Trim keeps the part behind the plane normal, so the normal is made
                             // to point along the extrusion to cut off the overshoot.
@@ -225,10 +224,10 @@ namespace Sasquatch
                             foreach (var part in extent.Trim(plane, tolerance)) //if you slice a solid, you get two objects.
                             {
                                 //cap resulting solid
-                                var temp = part.CapPlanarHoles(tolerance);
-                                if(temp != null)
+                                var capped = part.CapPlanarHoles(tolerance);
+                                if(capped != null)
                                 {
-                                    trimmedBreps.Add(temp);
+                                    trimmedBreps.Add(capped);
                                 }
                                 else
                                 {
@@ -238,8 +237,7 @@ namespace Sasquatch
                         }
                         else
                         {
-                            var temp = extent.Trim(plane, tolerance);
-                            trimmedBreps.AddRange(temp);
+                            trimmedBreps.AddRange(extent.Trim(plane, tolerance));
                         }
                     }
                     else
@@ -253,12 +251,12 @@ namespace Sasquatch
                 {
                     //set everything to use oppositePlane as the extrusion plane
                     
-                    var dot = Vector3d.VectorAngle(direction, opposite.Normal);
-                    if (offset != 0 || (dot != 0 && dot != System.Math.PI))
+                    var angle = Vector3d.VectorAngle(direction, opposite.Normal);
+                    if (offset != 0 || (angle != 0 && angle != System.Math.PI))
                     {
                         // Plane 2 is flipped so that its normal points against the extrusion
                         // direction, so the trim removes the part behind the start.
-                        if (dot < (System.Math.PI / 2)) //if normal faces away from - should be toward + direction
+                        if (angle < (System.Math.PI / 2)) //if normal faces away from - should be toward + direction
                         {
                             opposite.Flip(); //use the other side
                         }
@@ -272,10 +270,10 @@ namespace Sasquatch
                                     foreach (var trimmedObj in trimmedBrep.Trim(opposite, tolerance))
                                     {
                                         //cap resulting solid
-                                        var temp = trimmedObj.CapPlanarHoles(tolerance);
-                                        if (temp != null)
+                                        var capped = trimmedObj.CapPlanarHoles(tolerance);
+                                        if (capped != null)
                                         {
-                                            secondTrimBreps.Add(temp);
+                                            secondTrimBreps.Add(capped);
                                         }
                                         else
                                         {
@@ -285,8 +283,7 @@ namespace Sasquatch
                                 }
                                 else
                                 {
-                                    var temp = trimmedBrep.Trim(opposite, tolerance);
-                                    secondTrimBreps.AddRange(temp);
+                                    secondTrimBreps.AddRange(trimmedBrep.Trim(opposite, tolerance));
                                 }
                             }
                         }
@@ -321,13 +318,11 @@ namespace Sasquatch
             {
                 var curves = new List<Curve>();
 
-                var edgeCurve = default(Curve);
                 for (int i = 0; i <= brp.Edges.Count - 1; i++)
                 {
                     if (brp.Edges[i].TrimCount == 1)
                     {
-                        edgeCurve = brp.Edges[i].DuplicateCurve();
-                        curves.Add(edgeCurve);
+                        curves.Add(brp.Edges[i].DuplicateCurve());
                     }
                 }
                 if (curves.Count != 0)
@@ -337,7 +332,7 @@ namespace Sasquatch
                     {
                         //Surfaces
                         var mySurface = Surface.CreateExtrusion(curves[j], dir);
-                        if ((mySurface != null))
+                        if (mySurface != null)
                         {
                             Brep sBrep = mySurface.ToBrep();
                             sBrep.Faces.SplitKinkyFaces();
@@ -353,9 +348,9 @@ namespace Sasquatch
                     // Only the first joined piece is returned, so any parts that do not join are
                     // lost. The join uses the document tolerance, not the component's tolerance
                     // input.
-                    Brep[] coinBreps = Rhino.Geometry.Brep.JoinBreps(extrusions.ToArray(), DocumentTolerance());
-                    if (coinBreps != null)
-                    { return coinBreps[0]; }
+                    Brep[] joinedBreps = Rhino.Geometry.Brep.JoinBreps(extrusions.ToArray(), DocumentTolerance());
+                    if (joinedBreps != null)
+                    { return joinedBreps[0]; }
                     else { return brp; }
                 }
                 else
@@ -375,13 +370,11 @@ namespace Sasquatch
         {
             var curves = new List<Curve>();
 
-            var edgeCurve = default(Curve);
             for (int i = 0; i <= brp.Edges.Count - 1; i++)
             {
                 if (brp.Edges[i].TrimCount == 1)
                 {
-                    edgeCurve = brp.Edges[i].DuplicateCurve();
-                    curves.Add(edgeCurve);
+                    curves.Add(brp.Edges[i].DuplicateCurve());
                 }
             }
             if (curves.Count != 0)
@@ -392,7 +385,7 @@ namespace Sasquatch
 
                     //Surfaces
                     var mySurface = Surface.CreateExtrusionToPoint(curves[j], tip);
-                    if ((mySurface != null))
+                    if (mySurface != null)
                     {
                         Brep sBrep = mySurface.ToBrep();
                         sBrep.Faces.SplitKinkyFaces();
@@ -400,9 +393,9 @@ namespace Sasquatch
                     }
                 }
                 
-                Brep[] coinBreps = Rhino.Geometry.Brep.JoinBreps(extrusions.ToArray(), DocumentTolerance());
-                if (coinBreps != null)
-                { return coinBreps[0]; }
+                Brep[] joinedBreps = Rhino.Geometry.Brep.JoinBreps(extrusions.ToArray(), DocumentTolerance());
+                if (joinedBreps != null)
+                { return joinedBreps[0]; }
                 else { return brp; }
                
 
