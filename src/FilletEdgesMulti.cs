@@ -34,7 +34,7 @@ namespace Sasquatch
             pManager.AddNumberParameter("Tolerance", "T", "Absolute tolerance. Default is document tolerance.", GH_ParamAccess.item, GH_Component.DocumentTolerance());
 
             // End radii may be left empty; both solve paths then copy the start radii.
-            pManager[3].Optional = (true);
+            pManager[3].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
@@ -55,7 +55,7 @@ namespace Sasquatch
             {
                 // Drops negative indices, indices past the edge count and edges without exactly
                 // two faces, such as naked or non-manifold ones.
-                if ((index < 0 || brep.Edges.Count <= index || brep.Edges[index].AdjacentFaces().Length != 2))
+                if (index < 0 || brep.Edges.Count <= index || brep.Edges[index].AdjacentFaces().Length != 2)
                 {
                     // The dropped edge's radii go with it. The last radius stays, since it also
                     // serves the edges past the end of its list.
@@ -72,32 +72,32 @@ namespace Sasquatch
 
             // Aligns start radii with the surviving edges: extras are trimmed, and a shortfall
             // repeats the last radius, e.g. 4 edges with radii 1,2 become 1,2,2,2.
-            if ((edgeIndices.Count != startRadii.Count))
+            if (edgeIndices.Count != startRadii.Count)
             {
-                if ((edgeIndices.Count < startRadii.Count))
-                    startRadii.RemoveRange(edgeIndices.Count, (startRadii.Count - edgeIndices.Count));
-                else if ((edgeIndices.Count > startRadii.Count))
+                if (edgeIndices.Count < startRadii.Count)
+                    startRadii.RemoveRange(edgeIndices.Count, startRadii.Count - edgeIndices.Count);
+                else if (edgeIndices.Count > startRadii.Count)
                 {
                     // Throws if no start radii were given but edges remain.
-                    double temp = startRadii[(startRadii.Count - 1)];
-                    for (int i = 0, loopTo = (edgeIndices.Count - startRadii.Count); (i < loopTo); i++)
+                    double lastRadius = startRadii[startRadii.Count - 1];
+                    for (int i = 0, loopTo = edgeIndices.Count - startRadii.Count; i < loopTo; i++)
                     {
-                        startRadii.Add(temp);
+                        startRadii.Add(lastRadius);
                     }
                 }
             }
             // End radii are then aligned to the start radii count the same way, trimming or
             // repeating the last value.
-            if ((startRadii.Count != endRadii.Count))
+            if (startRadii.Count != endRadii.Count)
             {
-                if ((startRadii.Count < endRadii.Count))
-                    endRadii.RemoveRange(startRadii.Count, (endRadii.Count - startRadii.Count));
-                else if ((startRadii.Count > endRadii.Count))
+                if (startRadii.Count < endRadii.Count)
+                    endRadii.RemoveRange(startRadii.Count, endRadii.Count - startRadii.Count);
+                else if (startRadii.Count > endRadii.Count)
                 {
-                    double temp = endRadii[(endRadii.Count - 1)];
-                    for (int i = 0, loopTo = (startRadii.Count - endRadii.Count); (i < loopTo); i++)
+                    double lastRadius = endRadii[endRadii.Count - 1];
+                    for (int i = 0, loopTo = startRadii.Count - endRadii.Count; i < loopTo; i++)
                     {
-                        endRadii.Add(temp);
+                        endRadii.Add(lastRadius);
                     }
                 }
             }
@@ -193,7 +193,7 @@ namespace Sasquatch
         {
             get
             {
-                return (Properties.Resource.FilletEdgesMulti);
+                return Properties.Resource.FilletEdgesMulti;
             }
         }
 

@@ -120,7 +120,7 @@ namespace Sasquatch
         {
             get
             {
-                return (Properties.Resource.FindAllItems);
+                return Properties.Resource.FindAllItems;
             }
         }
 

@@ -58,7 +58,7 @@ namespace Sasquatch
             {
                 // Clamp so asking for more items than exist empties the list instead of throwing,
                 // e.g. 5 items with num 8 removes 5.
-                if ((list.Count < num))
+                if (list.Count < num)
                     num = list.Count;
 
                 // A negative num removes nothing.
@@ -71,7 +71,7 @@ namespace Sasquatch
         {
             get
             {
-                return (Properties.Resource.RemoveFirstItem);
+                return Properties.Resource.RemoveFirstItem;
             }
         }
 

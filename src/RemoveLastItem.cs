@@ -58,7 +58,7 @@ namespace Sasquatch
 
                 // Clamp so asking for more items than exist empties the list, e.g. 3 items with
                 // num 10 removes all 3.
-                if ((list.Count < num))
+                if (list.Count < num)
                     num = list.Count;
 
                 list.RemoveRange(0, Math.Max(num, 0));
@@ -71,7 +71,7 @@ namespace Sasquatch
         {
             get
             {
-                return (Properties.Resource.RemoveLastItem);
+                return Properties.Resource.RemoveLastItem;
             }
         }
 
