@@ -46,8 +46,8 @@ namespace Sasquatch
             }
 
             // Overwritten by GetData; the input itself defaults to 1.
-            int num = 1;
-            if (!DA.GetData(1, ref num))
+            int count = 1;
+            if (!DA.GetData(1, ref count))
             {
                 return;
             }
@@ -57,12 +57,12 @@ namespace Sasquatch
             if (list.Count != 0 && list != null)
             {
                 // Clamp so asking for more items than exist empties the list instead of throwing,
-                // e.g. 5 items with num 8 removes 5.
-                if (list.Count < num)
-                    num = list.Count;
+                // e.g. 5 items with count 8 removes 5.
+                if (list.Count < count)
+                    count = list.Count;
 
-                // A negative num removes nothing.
-                list.RemoveRange(0, Math.Max(num, 0));
+                // A negative count removes nothing.
+                list.RemoveRange(0, Math.Max(count, 0));
             }
             DA.SetDataList(0, list);
         }

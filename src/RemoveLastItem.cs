@@ -43,8 +43,8 @@ namespace Sasquatch
                 return;
             }
 
-            int num = 1;
-            if (!DA.GetData(1, ref num))
+            int count = 1;
+            if (!DA.GetData(1, ref count))
             {
                 return;
             }
@@ -57,11 +57,11 @@ namespace Sasquatch
                 list.Reverse();
 
                 // Clamp so asking for more items than exist empties the list, e.g. 3 items with
-                // num 10 removes all 3.
-                if (list.Count < num)
-                    num = list.Count;
+                // count 10 removes all 3.
+                if (list.Count < count)
+                    count = list.Count;
 
-                list.RemoveRange(0, Math.Max(num, 0));
+                list.RemoveRange(0, Math.Max(count, 0));
                 list.Reverse();
             }
             DA.SetDataList(0, list);
