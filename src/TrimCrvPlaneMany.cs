@@ -76,7 +76,7 @@ namespace Sasquatch
                     List<Curve> splitCrvs = new List<Curve>();
                     foreach (Curve c in crvs)
                     {
-                        List<Curve> idCrvs = new List<Curve>();
+                        List<Curve> pieces = new List<Curve>();
 
                         // Intersecting each surviving piece rather than the input curve keeps the
                         // split parameters inside that piece's own domain.
@@ -89,25 +89,25 @@ namespace Sasquatch
                             {
                                 tvals.Add(inters.ParameterA);
                             }
-                            idCrvs.AddRange(c.Split(tvals) ?? new Curve[] { c });
+                            pieces.AddRange(c.Split(tvals) ?? new Curve[] { c });
                         }
                         else
                         {
-                            idCrvs.Add(c);
+                            pieces.Add(c);
                         }
 
-                        foreach (Curve id in idCrvs)
+                        foreach (Curve piece in pieces)
                         {
                             // A piece is classified by its mid-length point only, so it is assumed
                             // to lie wholly on one side once split at every crossing.
-                            var dist = p.DistanceTo(id.PointAtNormalizedLength(0.5));
+                            var dist = p.DistanceTo(piece.PointAtNormalizedLength(0.5));
 
                             // A signed distance within plus or minus tol counts as on the plane
                             // and drops the piece on either setting, so pieces lying in a plane
                             // never survive.
                             if ((dir && dist < -tol) || (!dir && dist > tol))
                             {
-                                splitCrvs.Add(id);
+                                splitCrvs.Add(piece);
                             }
                         }
                     }
@@ -136,29 +136,29 @@ namespace Sasquatch
                         }
                     }
                 }
-                List<Curve> idCrvs = new List<Curve>();
+                List<Curve> pieces = new List<Curve>();
 
                 if (tvals.Count > 0)
                 {
                     // Parameters gathered from several planes arrive out of order, so they are
                     // sorted before splitting.
                     tvals.Sort();
-                    idCrvs.AddRange(curve.Split(tvals) ?? new Curve[] { curve });
+                    pieces.AddRange(curve.Split(tvals) ?? new Curve[] { curve });
                 }
                 else
                 {
-                    idCrvs.Add(curve);
+                    pieces.Add(curve);
                 }
 
                 List<Curve> splitCrvs = new List<Curve>();
-                for (int i = 0; i < idCrvs.Count; i++)
+                for (int i = 0; i < pieces.Count; i++)
                 {
-                    Curve idC = idCrvs[i];
+                    Curve piece = pieces[i];
 
-                    Point3d mid = idC.PointAtNormalizedLength(.5);
+                    Point3d mid = piece.PointAtNormalizedLength(.5);
                     // The first and last pieces, or any piece when there is at most one plane, are
                     // judged against the single nearest plane.
-                    if (i == 0 || i == idCrvs.Count - 1 || planes.Count <= 1)
+                    if (i == 0 || i == pieces.Count - 1 || planes.Count <= 1)
                     {
                         // Plane.Unset marks that no plane has been seen yet; the first plane
                         // always replaces it.
@@ -175,7 +175,7 @@ namespace Sasquatch
                         // the output is empty.
                         if ((dir && closestPlane.Item2 < -tol) || (!dir && closestPlane.Item2 > tol))
                         {
-                            splitCrvs.Add(idCrvs[i]);
+                            splitCrvs.Add(pieces[i]);
                         }
                     }
                     else
@@ -202,7 +202,7 @@ namespace Sasquatch
 
                         if ((dir && closestPlane.Item2 < -tol && next.Item2 < -tol) || (!dir && closestPlane.Item2 > tol && next.Item2 > tol))
                         {
-                            splitCrvs.Add(idCrvs[i]);
+                            splitCrvs.Add(pieces[i]);
                         }
 
                     }

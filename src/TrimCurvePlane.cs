@@ -80,33 +80,33 @@ namespace Sasquatch
                 }
             }
 
-            List<Curve> idCrvs = new List<Curve>();
+            List<Curve> pieces = new List<Curve>();
 
             if(tvals.Count > 0)
             {
                 // Split expects parameters in ascending order, so the event parameters are sorted
                 // first.
                 tvals.Sort();
-                idCrvs.AddRange(curve.Split(tvals) ?? new Curve[] { curve });
+                pieces.AddRange(curve.Split(tvals) ?? new Curve[] { curve });
             }
             else
             {
                 // A curve that never crosses the plane is kept or dropped as a whole by the same
                 // midpoint test.
-                idCrvs.Add(curve);
+                pieces.Add(curve);
             }
 
-            foreach(Curve id in idCrvs)
+            foreach(Curve piece in pieces)
             {
                 // DistanceTo is signed along the plane normal; only the mid-length point of each
                 // piece is tested.
-                var dist = plane.DistanceTo(id.PointAtNormalizedLength(0.5));
+                var dist = plane.DistanceTo(piece.PointAtNormalizedLength(0.5));
 
                 // Pieces whose midpoint is within tol of the plane are dropped whichever direction
                 // is chosen.
                 if((dir && dist < -tol) || (!dir && dist > tol))
                 {
-                    crvs.Add(id);
+                    crvs.Add(piece);
                 }
             }
 
