@@ -213,15 +213,15 @@ namespace Sasquatch
             {
                 //Collect data
                 List<Brep> breps = new List<Brep>() { };
-                List<GH_Brep> cutter_list = new List<GH_Brep>();
+                List<GH_Brep> brepList = new List<GH_Brep>();
                 Point3d point = new Point3d();
-                //Access curve and cutters
+                //Access breps and point
                 System.Threading.Tasks.Task<SolveResults> task = null;
                 // A null task is still added when inputs are missing, keeping the task list
                 // aligned with the iterations.
-                if (DA.GetDataList(0, cutter_list) && DA.GetData(1, ref point))
+                if (DA.GetDataList(0, brepList) && DA.GetData(1, ref point))
                 {
-                    foreach (GH_Brep b in cutter_list)
+                    foreach (GH_Brep b in brepList)
                         breps.Add(b.Value);
                     var boxes = new List<BoundingBox>();
                     foreach (Brep b in breps)

@@ -80,12 +80,12 @@ namespace Sasquatch
             List<Curve> inside = new List<Curve>();
             List<Curve> outside = new List<Curve>();
 
-            foreach (Curve closenSeg in segments)
+            foreach (Curve segment in segments)
             {
                 // The middle of a segment lies between two split points, so it is inside or
                 // outside along the whole segment; testing an end point would sit on a brep
                 // surface.
-                Point3d evaluationPoint = closenSeg.PointAtNormalizedLength(0.5);
+                Point3d evaluationPoint = segment.PointAtNormalizedLength(0.5);
                 bool isInside = false;
                 foreach (Tuple<Brep, BoundingBox> cutter in cutters)
                 {
@@ -99,9 +99,9 @@ namespace Sasquatch
                     }
                 }
                 if (isInside)
-                    inside.Add(closenSeg);
+                    inside.Add(segment);
                 else
-                    outside.Add(closenSeg);
+                    outside.Add(segment);
             }
 
             result.Inside = inside;

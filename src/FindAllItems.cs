@@ -81,9 +81,9 @@ namespace Sasquatch
         {
             // Order matters: a goo that casts to several types is compared as the earliest one
             // here, so a value's compared type depends on this sequence.
-            bool tempNum;
-            if (goo.CastTo(out tempNum))
-                return tempNum;
+            bool tempBool;
+            if (goo.CastTo(out tempBool))
+                return tempBool;
 
             int tempInt;
             if (goo.CastTo(out tempInt))

@@ -57,9 +57,9 @@ namespace Sasquatch
 
             // Only pairs present in both lists are applied, so extra Find or Replace entries are
             // ignored and unequal lengths never throw.
-            var loopVal = Math.Min(findInput.Count, replaceInput.Count);
+            var pairCount = Math.Min(findInput.Count, replaceInput.Count);
             var newString = text;
-            for (int i = 0; i < loopVal; i++)
+            for (int i = 0; i < pairCount; i++)
             {
                 // Each replacement runs on the output of the previous one, so order matters: with
                 // Find "a","b" and Replace "b","c", the text "a" becomes "c". An empty Find
