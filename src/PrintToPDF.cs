@@ -177,7 +177,7 @@ namespace Sasquatch
                     mydoc.Open();
                     //Add in our bitmap
                     //Calc desired bitmap height based on desired width
-                    int bitHeight = (int)((double)rastView.Size.Height / (double)rastView.Size.Width * pageWidth);
+                    int bitHeight = (int)((double)rastView.Size.Height / rastView.Size.Width * pageWidth);
                     var png = new System.IO.MemoryStream();
                     rastView.CaptureToBitmap(new Size(pageWidth, bitHeight), false, false, false).Save(png, ImageFormat.Png);
                     iTextSharp.text.Image bitmap = iTextSharp.text.Image.GetInstance(png.ToArray()); //No option to specify dpi?
