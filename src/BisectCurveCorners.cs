@@ -71,9 +71,8 @@ namespace Sasquatch
                 end.Reverse();
                 planes.Add(new Plane(segments[i].PointAtEnd, end + start));
 
-                Vector3d v = bisectionVectors[i];
                 // A zero sum occurs where the curve turns back on itself.
-                if (v.Length != 0)
+                if (bisectionVectors[i].Length != 0)
                 {
                     Plane rotPl = planes[i];
                     rotPl.Rotate(Vector3d.VectorAngle(planes[i].XAxis, bisectionVectors[i]), planes[i].ZAxis);
@@ -102,8 +101,7 @@ namespace Sasquatch
                 planes.Reverse();
                 bisectionVectors.Reverse();
 
-                Vector3d v = bisectionVectors[0];
-                if (v.Length != 0)
+                if (bisectionVectors[0].Length != 0)
                 {
                     Plane rotPl = planes[0];
                     rotPl.Rotate(Vector3d.VectorAngle(planes[0].XAxis, bisectionVectors[0]), planes[0].ZAxis);
