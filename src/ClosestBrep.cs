@@ -237,8 +237,6 @@ namespace Sasquatch
                     }
                     task = System.Threading.Tasks.Task.Run(() => ComputeClosest(breps, boxes, point, computeNormal), CancelToken);
                 }
-                //SET TASK HERE
-
                 TaskList.Add(task);
                 return;
             }

@@ -152,8 +152,6 @@ namespace Sasquatch
                     // finished list and never the shared cache.
                     task = System.Threading.Tasks.Task.Run(() => ComputeSplit(curve, cutterBBs, tol, aTol), CancelToken);
                 }
-                //SET TASK HERE
-
                 TaskList.Add(task);
                 return;
             }
@@ -195,7 +193,6 @@ namespace Sasquatch
 
             if (result != null)
             {
-                //SET RESULTS HERE
                 DA.SetDataList(0, result.Inside);
                 DA.SetDataList(1, result.Outside);
             }
